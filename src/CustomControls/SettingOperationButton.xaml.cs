@@ -46,7 +46,7 @@ namespace EasyVideoWin.CustomControls
         /// routed event args are passed through unchanged.
         /// </summary>
         public event RoutedEventHandler Click;
-        public static readonly DependencyProperty VisibilityTextBlockProperty = DependencyProperty.Register("VisibilityTextBlock", typeof(Visibility), typeof(SettingOperationButton), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty VisibilityTextBlockProperty = DependencyProperty.Register("VisibilityTextBlock", typeof(Visibility), typeof(SettingOperationButton), new UIPropertyMetadata(Visibility.Visible));
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(SettingOperationButton), new UIPropertyMetadata(null));
         public ICommand Command
         {

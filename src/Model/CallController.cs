@@ -5,6 +5,7 @@ using EasyVideoWin.SdkWrapper;
 using log4net;
 using Microsoft.WindowsAPICodePack.ApplicationServices;
 using Newtonsoft.Json;
+using RestSharp;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,6 +1,5 @@
 using EasyVideoWin.Helpers;
 using EasyVideoWin.Model.RcmModel;
-using EasyVideoWin.Model.RcmModel.Type;
 using EasyVideoWin.SdkWrapper;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using EasyVideoWin.Model.RcmModel.RcmRest;
 using Newtonsoft.Json;
-using EasyVideoWin.View.Setting;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 

@@ -1,4 +1,3 @@
-using CefSharp;
 using EasyVideoWin.CustomControls;
 using EasyVideoWin.Helpers;
 using EasyVideoWin.Model.RcmModel;
@@ -491,14 +490,14 @@ namespace EasyVideoWin.Model
                 }
             }
 
-            CurrentLoginStatus = LoginStatus.LoggingIn;
-
             if (String.IsNullOrEmpty(pwd)
                 || String.IsNullOrEmpty(userName)
                 || string.IsNullOrEmpty(domainIp))
             {
                 return;
             }
+
+            CurrentLoginStatus = LoginStatus.LoggingIn;
 
             string loginPassWord = CryptoUtil.Sha1(pwd);
 

@@ -1,7 +1,6 @@
 using EasyVideoWin.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
-using MeetSDK;
 
 namespace EasyVideoWin.View
 {

@@ -44,6 +44,10 @@ namespace EasyVideoWin.View
         {
             // Runs on every visibility change, both when the view is shown and when it is hidden.
             _dialNumberViewModel.HideHistoryItemDetailedInfo();
+            if ((bool)e.NewValue)
+            {
+                _dialNumberViewModel.RefreshCallHistory();
+            }
         }
 
         void DialNumberView_Loaded(object sender, RoutedEventArgs e)

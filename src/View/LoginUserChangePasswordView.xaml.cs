@@ -150,6 +150,14 @@ namespace EasyVideoWin.View
 
         }
 
+        /// <summary>
+        /// The page may be built before signing in, so the account is read each time it is shown.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            accountTextBlock.Text = LoginManager.Instance.Name;
+        }
+
         private void UpdateLanguage()
         {
             

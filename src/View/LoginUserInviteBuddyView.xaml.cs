@@ -6,7 +6,6 @@ using EasyVideoWin.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using CustomControls;
 namespace EasyVideoWin.View
 {
     /// <summary>

@@ -12,7 +12,6 @@ using EasyVideoWin.Model.RcmModel;
 using EasyVideoWin.Model.RcmModel.RcmRest;
 using EasyVideoWin.SdkWrapper;
 using EasyVideoWin.ViewModel;
-using CustomControls;
 using Microsoft.Win32;
 
 namespace EasyVideoWin.View
@@ -82,6 +81,39 @@ namespace EasyVideoWin.View
 
         private void SelectChangeBtn_Click(object sender, RoutedEventArgs e)
         {
+            string path = SelectPictureFile();
+            if (path != null)
+            {
+                uploadTextBlock.Text = path;
+            }
+        }
+
+        /// <summary>
+        /// Asks for a picture file; null when the user cancels.
+        /// </summary>
+        internal static string SelectPictureFile()
+        {
+            var dialog = new OpenFileDialog
+            {
+                Filter = "Pictures (*.jpg;*.jpeg;*.png;*.bmp)|*.jpg;*.jpeg;*.png;*.bmp"
+            };
+            return dialog.ShowDialog() == true ? dialog.FileName : null;
+        }
+
+        private void ChangeHeader_Click(object sender, RoutedEventArgs e)
+        {
+            showInfoGrid.Visibility = Visibility.Collapsed;
+            showChangePwdGrid.Visibility = Visibility.Collapsed;
+            showChangeHeaderGrid.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// The picture row opens the picture window of the view model, which refreshes the
+        /// picture after an upload.
+        /// </summary>
+        private void HeaderChangeTag_Click(object sender, RoutedEventArgs e)
+        {
+            _loginUserMyInfoViewModel.ChangeHeaderImageCommand.Execute(null);
         }
 
         /// <summary>

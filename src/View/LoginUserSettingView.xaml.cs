@@ -1,7 +1,6 @@
 using EasyVideoWin.CustomControls;
 using EasyVideoWin.Helpers;
 using EasyVideoWin.Model;
-using EasyVideoWin.Model.Meeting;
 using EasyVideoWin.SdkWrapper;
 using System;
 using System.Windows;
@@ -22,6 +21,8 @@ namespace EasyVideoWin.View
             // Fill the label once at construction so it is correct before any language change or
             // rate dialog fires.
             changeCallRateLabel();
+            // The key Utils.SetScreenPicPath stores the path under.
+            ScreenPicPathText.Text = Utils.GetSetting("ScreenPicPath");
             // The label's prefix is localized text, so it has to be rebuilt whenever the language
             // changes.
             LanguageUtil.Instance.LanguageChanged += OnLanguageChanged;

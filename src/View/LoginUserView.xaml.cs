@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using EasyVideoWin.CustomControls;
 using EasyVideoWin.Helpers;
 using EasyVideoWin.ViewModel;
-using CustomControls;
 
 namespace EasyVideoWin.View
 {

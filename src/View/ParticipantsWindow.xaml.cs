@@ -1,7 +1,5 @@
-using EasyVideoWin.Helper;
 using EasyVideoWin.Model;
 using EasyVideoWin.Model.RcmModel.RcmRest;
-using EasyVideoWin.Service.Impl;
 using EasyVideoWin.ViewModel;
 using System;
 using System.Collections.Generic;

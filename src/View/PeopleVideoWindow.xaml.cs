@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Reflection;
 using log4net;
 using EasyVideoWin.Model;
-using CefSharp;
 
 namespace EasyVideoWin.View
 {
@@ -57,6 +56,7 @@ namespace EasyVideoWin.View
             ((MainWindow)Application.Current.MainWindow).DpiChanged += OnDpiChanged;
 
             _mainwindow.StateChanged += Window_StateChanged;
+            _mainwindow.TitleBarWindowMove += OnTitleBarWindowMove;
         }
 
         private void OnDpiChanged()

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,8 +12,6 @@ using EasyVideoWin.SdkWrapper;
 using EasyVideoWin.ViewModel;
 using NAudio.Wave;
 using System.Windows.Controls.Primitives;
-using EasyVideoWin.Interface;
-using EasyVideoWin.Util;
 using NAudio.Utils;
 
 namespace EasyVideoWin.View
@@ -33,6 +32,7 @@ namespace EasyVideoWin.View
             _selectDeviceViewModel = DataContext as SelectDeviceViewModel;
             // The flag is set before Window_Loaded starts the microphone volume check.
             _selectDeviceViewModel.isOpenCheckMicrophoneVolume = true;
+            _selectDeviceViewModel.PropertyChanged += OnViewModelPropertyChanged;
             RefreshDeviceInfo();
             Closed += SelectDeviceView_Closed;
         }
@@ -44,6 +44,26 @@ namespace EasyVideoWin.View
             var winId = new System.Windows.Interop.WindowInteropHelper(LocalPreviewWindow.Instance).Handle;
             CallController.Instance.SetPreviewWindowId(winId);
             _selectDeviceViewModel.CloseCamera();
+        }
+
+        /// <summary>
+        /// Lights as many meter bars as the view model's level says; the level comes from the
+        /// polling thread, so the bars are set on the UI thread.
+        /// </summary>
+        private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "MicrophoneLevel")
+            {
+                return;
+            }
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                for (int i = 1; i <= SelectDeviceViewModel.MICROPHONE_BAR_COUNT; i++)
+                {
+                    var bar = (Border)FindName("microphone" + i);
+                    bar.Background = i <= _selectDeviceViewModel.MicrophoneLevel ? _selectedForeGround : Brushes.LightGray;
+                }
+            }));
         }
 
         // 开始刷新设备信息

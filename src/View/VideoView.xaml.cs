@@ -232,21 +232,22 @@ namespace EasyVideoWin.View
 
         /// <summary>
         /// Only Ended is handled, and it only collapses the host. The host becomes visible again
-        /// only when the audio-only flag is cleared.
+        /// only when the audio-only flag is cleared. Ended arrives on the engine's thread, so the
+        /// host is read and changed on the UI thread.
         /// </summary>
         private void OnCallStatusChanged(object sender, CallStatus status)
         {
             switch (status)
             {
                 case CallStatus.Ended:
-                    if (this.contentVideoFormsHost.Visibility == Visibility.Visible)
+                    System.Windows.Application.Current.Dispatcher.Invoke(new Action(delegate
                     {
-                        System.Windows.Application.Current.Dispatcher.Invoke(new Action(delegate
+                        if (this.contentVideoFormsHost.Visibility == Visibility.Visible)
                         {
                             this.contentVideoFormsHost.Visibility = Visibility.Collapsed;
                         }
-                        ));
                     }
+                    ));
                     break;
                 default:
                     break;

@@ -9,8 +9,6 @@ using Microsoft.Win32;
 using EasyVideoWin.Helpers;
 using Ionic.Zip;
 using EasyVideoWin.Model;
-using Aliyun.OSS;
-using Aliyun.OSS.Common;
 
 namespace EasyVideoWin.View
 {

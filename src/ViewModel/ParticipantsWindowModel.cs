@@ -2,7 +2,6 @@ using EasyVideoWin.Helpers;
 using EasyVideoWin.Model;
 using EasyVideoWin.Model.RcmModel;
 using EasyVideoWin.Model.RcmModel.RcmRest;
-using EasyVideoWin.Themes;
 using log4net;
 using System;
 using System.Collections.Generic;

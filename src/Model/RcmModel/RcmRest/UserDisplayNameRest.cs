@@ -1,0 +1,7 @@
+namespace EasyVideoWin.Model.RcmModel.RcmRest
+{
+    public class UserDisplayNameRest
+    {
+        public string displayName { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace EasyVideoWin.ViewModel
+{
+    /// <summary>
+    /// DataContext of OperationBarWindow; the window binds nothing yet.
+    /// </summary>
+    class OperationBarWindowModel : ViewModelBase
+    {
+    }
+}
