@@ -9,7 +9,6 @@
 #include <stdlib.h>
 #include <string.h>
 #include <ctype.h>
-#include <threads.h>
 #include <time.h>
 #ifdef _WIN32
 #include <winsock2.h>
@@ -21,7 +20,27 @@
 #define CB __stdcall
 #define mem_alloc CoTaskMemAlloc
 #define mem_free CoTaskMemFree
+#undef REG_NONE /* a registry value type in <winnt.h> */
+/* MinGW has no <threads.h>: the few C11 thread calls used below, on Win32. */
+typedef SRWLOCK mtx_t;
+typedef CONDITION_VARIABLE cnd_t;
+typedef INIT_ONCE once_flag;
+typedef HANDLE thrd_t;
+#define ONCE_FLAG_INIT INIT_ONCE_STATIC_INIT
+#define mtx_init(m, type) InitializeSRWLock(m)
+#define cnd_init InitializeConditionVariable
+#define mtx_lock AcquireSRWLockExclusive
+#define mtx_unlock ReleaseSRWLockExclusive
+#define cnd_signal WakeConditionVariable
+#define cnd_wait(c, m) SleepConditionVariableSRW(c, m, INFINITE, 0)
+#define cnd_timedwait(c, m, ts) ((void)(ts), SleepConditionVariableSRW(c, m, 10, 0)) /* the caller checks the time again */
+#define thrd_detach CloseHandle
+static BOOL CALLBACK run_once(PINIT_ONCE o, PVOID f, PVOID *c) { (void)o, (void)c; ((void (*)(void))f)(); return TRUE; }
+#define call_once(o, f) InitOnceExecuteOnce(o, run_once, (PVOID)(f), NULL)
+static DWORD WINAPI run_thread(PVOID f) { return ((int (*)(void *))f)(NULL); }
+#define thrd_create(t, f, arg) (*(t) = CreateThread(NULL, 0, run_thread, (PVOID)(f), 0, NULL))
 #else
+#include <threads.h>
 #include <netdb.h>
 #include <unistd.h>
 #define API __attribute__((visibility("default")))
@@ -109,11 +128,17 @@ static float people_fps = 30;
 static intptr_t video_window, preview_window, content_window, send_content_window;
 static int send_content_mode;
 
-static long long now_ms(void)
+static long long now_ms(void) /* since 1970-01-01 UTC */
 {
+#ifdef _WIN32
+    FILETIME ft;
+    GetSystemTimeAsFileTime(&ft);
+    return (long long)(((uint64_t)ft.dwHighDateTime << 32 | ft.dwLowDateTime) / 10000) - 11644473600000LL;
+#else
     struct timespec ts;
     timespec_get(&ts, TIME_UTC);
     return (long long)ts.tv_sec * 1000 + ts.tv_nsec / 1000000;
+#endif
 }
 
 static void copy(char *dst, size_t size, const char *src)
@@ -533,9 +558,12 @@ API int EASY_VIDEO_SDK_API_accept_call(const char *address, int video)
 API int EASY_VIDEO_SDK_API_terminate_call(const char *address)
 {
     CallLogItem h = { 0 };
+    const char *number = call.remote;
     lock();
     if (!call.active) UNLOCKED(-1);
-    copy(h.farEndCallNumber, sizeof h.farEndCallNumber, call.remote);
+    /* the far end's number[@host], without the scheme and parameters of a dialled URI */
+    if (strncmp(number, "sip:", 4) == 0) number += 4;
+    snprintf(h.farEndCallNumber, sizeof h.farEndCallNumber, "%.*s", (int)strcspn(number, ";"), number);
     h.startTime = call.started;
     h.directory = call.incoming;
     h.duration = call.connected_at ? (uint64_t)(now_ms() - call.connected_at) / 1000 : 0;

@@ -18,7 +18,7 @@ namespace EasyVideoWin.Tests
     /// file but without the callbacks SdkWrapper.sdkInitialize registers: those reach CallController
     /// and the WPF dispatcher.
     /// </summary>
-    public class EngineTests
+    public class EngineTests : SettingsFolderTest
     {
         [DllImport("EasyVideoWinSdk.dll")]
         static extern int EASY_VIDEO_SDK_API_initialize(string configPath, string certPath);
@@ -87,26 +87,18 @@ namespace EasyVideoWin.Tests
         [Fact]
         public async Task RefreshCallHistoryList_GroupsByNumberNewestFirst_StrippingHostsOnlyWhenRegistering()
         {
-            SipSetting saved = Utils.GetSipSetting();
-            try
-            {
-                Utils.SaveSipSetting(new SipSetting { EnableRegistration = true });
-                var calls = (await RefreshAsync())["1001"].CallInfoList;
-                Assert.Equal(new ulong[] { 300, 200, 100 }, calls.Select(c => c.StartTime));
-                Assert.Equal(new[] { CallDirectionStatus.MissedCall, CallDirectionStatus.DialIn, CallDirectionStatus.DialOut },
-                    calls.Select(c => c.CurrentCallDirectionStatus));
-                Assert.Equal(new[] { true, false, true }, calls.Select(c => c.IsVideoCall));
+            Utils.SaveSipSetting(new SipSetting { EnableRegistration = true });
+            var calls = (await RefreshAsync())["1001"].CallInfoList;
+            Assert.Equal(new ulong[] { 300, 200, 100 }, calls.Select(c => c.StartTime));
+            Assert.Equal(new[] { CallDirectionStatus.MissedCall, CallDirectionStatus.DialIn, CallDirectionStatus.DialOut },
+                calls.Select(c => c.CurrentCallDirectionStatus));
+            Assert.Equal(new[] { true, false, true }, calls.Select(c => c.IsVideoCall));
 
-                Utils.SaveSipSetting(new SipSetting { EnableRegistration = false });
-                var groups = await RefreshAsync();
-                Assert.Single(groups["1001"].CallInfoList);
-                Assert.Single(groups["1001@ucm.example"].CallInfoList);
-                Assert.Equal("1001@127.0.0.1", groups["1001@127.0.0.1"].DisplayName);
-            }
-            finally
-            {
-                Utils.SaveSipSetting(saved);
-            }
+            Utils.SaveSipSetting(new SipSetting { EnableRegistration = false });
+            var groups = await RefreshAsync();
+            Assert.Single(groups["1001"].CallInfoList);
+            Assert.Single(groups["1001@ucm.example"].CallInfoList);
+            Assert.Equal("1001@127.0.0.1", groups["1001@127.0.0.1"].DisplayName);
         }
 
         [Fact]
