@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
+using EasyVideoWin.Helpers;
 using EasyVideoWin.Model;
 using Screen = System.Windows.Forms.Screen;
 
@@ -46,6 +47,18 @@ namespace EasyVideoWin.View
             DpiScale dpi = VisualTreeHelper.GetDpi(window);
             window.Left = (screen.WorkingArea.Left + screen.WorkingArea.Width / 2) / dpi.DpiScaleX - window.Width / 2;
             window.Top = screen.WorkingArea.Top / dpi.DpiScaleY;
+        }
+
+        /// <summary>
+        /// Stops sending the screen; the Idle status then closes this window.
+        /// </summary>
+        private void StopSharing_Click(object sender, RoutedEventArgs e)
+        {
+            WorkerThreadManager.Instance.CallControllerWorkDispatcher.InvokeAsync(() =>
+            {
+                SdkWrapper.SdkWrapper.Instance.stopSendContent();
+            });
+            CallController.Instance.CurrentContentStreamStatus = ContentStreamStatus.Idle;
         }
 
         private void OnContentStreamStatusChanged(object sender, ContentStreamInfo contentStreamInfo)

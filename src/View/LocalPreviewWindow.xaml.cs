@@ -17,6 +17,12 @@ namespace EasyVideoWin.View
         private LocalPreviewWindow()
         {
             InitializeComponent();
+            // Moves with the main window by the same offset, as the people video window does.
+            ((MainWindow)Application.Current.MainWindow).TitleBarWindowMove += (x, y) =>
+            {
+                Left += x;
+                Top += y;
+            };
         }
 
         public static LocalPreviewWindow Instance

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Reflection;
 using log4net;
 using EasyVideoWin.Model;
+using CefSharp;
 
 namespace EasyVideoWin.View
 {

@@ -231,14 +231,17 @@ namespace EasyVideoWin.View
         }
 
         /// <summary>
-        /// Only Ended is handled, and it only collapses the host. The host becomes visible again
-        /// only when the audio-only flag is cleared. Ended arrives on the engine's thread, so the
-        /// host is read and changed on the UI thread.
+        /// Connected hands the content window to the engine. Ended only collapses the host. The
+        /// host becomes visible again only when the audio-only flag is cleared. Both arrive on the
+        /// engine's thread, so the work is done on the UI thread.
         /// </summary>
         private void OnCallStatusChanged(object sender, CallStatus status)
         {
             switch (status)
             {
+                case CallStatus.Connected:
+                    System.Windows.Application.Current.Dispatcher.Invoke(SetContentWindowHandle);
+                    break;
                 case CallStatus.Ended:
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(delegate
                     {

@@ -6,6 +6,7 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using CefSharp;
 using CefSharp.WinForms;
 using EasyVideoWin.Helpers;
 using EasyVideoWin.Model;

@@ -18,9 +18,12 @@ namespace EasyVideoWin.ViewModel
             mainModel.hideBoard();
         }
 
+        /// <summary>
+        /// The page calls on the browser's thread; the window is read on the UI thread.
+        /// </summary>
         public bool isWhiteBoardShowed()
         {
-            return mainModel.isWhiteBoardShowed();
+            return System.Windows.Application.Current.Dispatcher.Invoke(() => mainModel.isWhiteBoardShowed());
         }
     }
 }

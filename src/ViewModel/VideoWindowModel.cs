@@ -25,6 +25,14 @@ namespace EasyVideoWin.ViewModel
         {
             CallController.Instance.CallStatusChanged += OnCallStatusChanged;
             CallController.Instance.ContentStreamStatusChanged += OnContentStreamStatusChanged;
+            // The window follows the main window when it is restored, maximized or made full screen.
+            Application.Current.MainWindow.StateChanged += (sender, e) =>
+            {
+                if (Application.Current.MainWindow.WindowState != WindowState.Minimized)
+                {
+                    ShowWindow();
+                }
+            };
         }
 
         /// <summary>
