@@ -275,7 +275,17 @@ namespace EasyVideoWin
             mainTabs.Visibility = entered ? Visibility.Visible : Visibility.Collapsed;
             loginUserTab.Visibility = status == LoginStatus.LoggedIn ? Visibility.Visible : Visibility.Collapsed;
             mainSettingTab.Visibility = status == LoginStatus.LoginSkipped ? Visibility.Visible : Visibility.Collapsed;
+            signInButton.Visibility = mainSettingTab.Visibility;
             mainTabs.SelectedIndex = 0;
+        }
+
+        /// <summary>
+        /// After skipping, signing out is the way back to the sign-in page (login starts only from
+        /// NotLogin).
+        /// </summary>
+        private void SignIn_Click(object sender, RoutedEventArgs e)
+        {
+            LoginManager.Instance.Logout();
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using CefSharp;
 using EasyVideoWin.CustomControls;
 using EasyVideoWin.Helpers;
 using EasyVideoWin.Model.RcmModel;

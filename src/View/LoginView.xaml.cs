@@ -15,6 +15,14 @@ namespace EasyVideoWin.View
         {
             InitializeComponent();
             this.IsVisibleChanged += LoginView_IsVisibleChanged;
+            // A failed sign-in, also the automatic one at start, is shown on the page.
+            LoginManager.Instance.PropertyChanged += (sender, e) =>
+            {
+                if ("CurrentLoginStatus" == e.PropertyName && LoginManager.Instance.CurrentLoginStatus == LoginStatus.LoginFailed)
+                {
+                    Dispatcher.InvokeAsync(() => loginFailedText.Visibility = Visibility.Visible);
+                }
+            };
         }
 
         /// <summary>
@@ -34,7 +42,7 @@ namespace EasyVideoWin.View
 
         /// <summary>
         /// login refuses to start unless the status is NotLogin, so a failed sign-in is reset
-        /// first. login returns when its progress dialog closes, with the outcome in the status.
+        /// first.
         /// </summary>
         private void Login_Click(object sender, RoutedEventArgs e)
         {
@@ -44,10 +52,6 @@ namespace EasyVideoWin.View
                 LoginManager.Instance.CurrentLoginStatus = LoginStatus.NotLogin;
             }
             LoginManager.Instance.login(userNameBox.Text.Trim(), passwordBox.Password, serverBox.Text.Trim());
-            if (LoginManager.Instance.CurrentLoginStatus == LoginStatus.LoginFailed)
-            {
-                loginFailedText.Visibility = Visibility.Visible;
-            }
         }
 
         private void Skip_Click(object sender, RoutedEventArgs e)

@@ -100,7 +100,7 @@ namespace EasyVideoWin.Model.RcmModel
             {
                 picture = File.ReadAllBytes(path);
             }
-            catch (IOException e)
+            catch (Exception e)
             {
                 log.ErrorFormat("failed to read the picture {0}: {1}", path, e.Message);
                 return null;
