@@ -1,3 +1,4 @@
+using EasyVideoWin.ViewModel;
 using System.Windows;
 
 namespace EasyVideoWin.View
@@ -12,6 +13,7 @@ namespace EasyVideoWin.View
         private BottomAudioBarWindow()
         {
             InitializeComponent();
+            ((MainWindow)Application.Current.MainWindow).DpiChanged += ((IHandleDpiChange)DataContext).OnDpiChanged;
         }
 
         public static BottomAudioBarWindow Instance

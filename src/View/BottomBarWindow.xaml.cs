@@ -28,6 +28,7 @@ namespace EasyVideoWin.View
             PeopleVideoWindow.Instance.PeopleVideoWindowCollapse += () => _viewModel.ShowPeopleVideoIcon = true;
             LocalPreviewWindow.Instance.MouseLeftButtonDown += OnLocalPreviewWindowClicked;
             SdkWrapper.SdkWrapper.Instance.MuteSpeakingDetected += OnMuteSpeakingDetected;
+            ((MainWindow)Application.Current.MainWindow).DpiChanged += _viewModel.OnDpiChanged;
         }
 
         public static BottomBarWindow Instance
