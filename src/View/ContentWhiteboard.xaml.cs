@@ -127,14 +127,14 @@ namespace EasyVideoWin.View
         }
 
         /// <summary>
-        /// Tells the page to leave the board; this side is then neither in whiteboard mode nor
-        /// the presenter.
+        /// Tells the page to leave the board and hides the toolbar; this side is then neither in
+        /// whiteboard mode nor the presenter.
         /// </summary>
         public void DisconnectingWhiteBoard()
         {
             log.Info("disconnect from the white board");
             browser.GetBrowser().MainFrame.ExecuteJavaScriptAsync("window.disconnect()", "about:blank", 1);
-            _isStarted = false;
+            ShowOrHideToolbar(false, null);
             Initiator = false;
             CallController.Instance._isStartWhiteBoardMode = false;
         }

@@ -543,7 +543,8 @@ namespace EasyVideoWin.ViewModel
                 }
             }
 
-            if (contentWhiteboard.IsVisible == false)
+            // The page calls off the UI thread, so the window is read on the UI thread.
+            if (Application.Current.Dispatcher.Invoke(() => contentWhiteboard.IsVisible) == false)
             {
 
                 // Showing a received board drops any content this side was sending or receiving.
@@ -930,6 +931,12 @@ namespace EasyVideoWin.ViewModel
                     CancelLoadWhiteBoradWindowWorker();
                     RestoreIconState();
                     HideSelectShareContentModeWindow();
+                    // The board and its toolbar close with the call, and whiteboard mode ends.
+                    Application.Current.Dispatcher.InvokeAsync(() =>
+                    {
+                        CloseWhiteboard();
+                        ReLoadWhiteBoard("");
+                    });
                     lock (whiteBoardLock)
                     {
                         // Ended also wakes it, and showBoard then sees a status other than
