@@ -31,6 +31,8 @@ namespace EasyVideoWin
 
             WorkerThreadManager workerThreadManager = WorkerThreadManager.Instance;
             SdkWrapper.SdkWrapper.Instance.sdkInitialize(Utils.getAppDataPath());
+            // The engine starts at its own rate; the stored one, as the settings page shows it, applies.
+            SdkWrapper.SdkWrapper.Instance.setBandwidth(ConfigManager.Instance.GetCurrentCallRate());
             SdkWrapper.SdkWrapper.Instance.setUserAgent(System.Windows.Forms.Application.ProductName, System.Windows.Forms.Application.ProductVersion);
 
             MainWindow mainWindow = new MainWindow();

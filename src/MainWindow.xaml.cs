@@ -255,7 +255,6 @@ namespace EasyVideoWin
             {
                 case LoginStatus.LoggedIn:
                     WorkerThreadManager.Instance.CallControllerWorkDispatcher.InvokeAsync(CallController.Instance.HandleWhenLoggedIn);
-                    LoginManager.Instance.DownloadLoginUserHeaderImageAsync();
                     break;
                 case LoginStatus.LoginSkipped:
                     WorkerThreadManager.Instance.CallControllerWorkDispatcher.InvokeAsync(CallController.Instance.HandleWhenLoginSkipped);

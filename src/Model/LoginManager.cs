@@ -580,6 +580,8 @@ namespace EasyVideoWin.Model
                         saveCurrentLoginTerminalInfo();
 
                         LoginSuccessToSaveData(userName, pwd, serverDomainAddress);
+                        // The picture is saved under the user name stored just above.
+                        DownloadLoginUserHeaderImageAsync();
                     }
                     else
                     {

@@ -63,6 +63,7 @@ namespace EasyVideoWin.View
                 showChangeHeaderGrid.Visibility = Visibility.Collapsed;
                 showChangePwdGrid.Visibility = Visibility.Collapsed;
                 showInfoGrid.Visibility = Visibility.Visible;
+                _loginUserMyInfoViewModel.RefreshHeaderImage();
 
             }
             else

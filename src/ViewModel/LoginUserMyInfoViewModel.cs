@@ -104,7 +104,15 @@ namespace EasyVideoWin.ViewModel
             {
                 return;
             }
+            RefreshHeaderImage();
+        }
 
+        /// <summary>
+        /// After an upload from either path of the page. The server keeps the picture's address,
+        /// so a changing query makes the bound image load the new picture, as for participants.
+        /// </summary>
+        public void RefreshHeaderImage()
+        {
             BackgroundWorker worker = new BackgroundWorker();
             // Runs off the UI thread. It refetches the user record to pick up the new image URL,
             // then downloads that image. If the user is not found, nothing changes.
@@ -113,7 +121,7 @@ namespace EasyVideoWin.ViewModel
                 WebCastUserData userData = ContactManager.Instance.GetUserByUserId(LoginManager.Instance.Id);
                 if (userData != null)
                 {
-                    LoginManager.Instance.ImageURL = userData.imageURL;
+                    LoginManager.Instance.ImageURL = userData.imageURL + "?v=" + System.DateTime.Now.Ticks;
                     LoginManager.Instance.DownloadLoginUserHeaderImage();
                 }
             };
