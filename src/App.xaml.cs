@@ -2,6 +2,10 @@ using EasyVideoWin.Helpers;
 using EasyVideoWin.Model;
 using EasyVideoWin.View;
 using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Layout;
+using System.IO;
 using System.Reflection;
 using System.Windows;
 
@@ -22,6 +26,16 @@ namespace EasyVideoWin
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            // The program's own log, beside the engine's in the data folder.
+            RollingFileAppender logFile = new RollingFileAppender
+            {
+                File = Path.Combine(Utils.getAppDataPath(), "EasyVideoWin.log"),
+                Layout = new PatternLayout("%date [%thread] %-5level %logger - %message%newline"),
+                MaxSizeRollBackups = 5
+            };
+            logFile.ActivateOptions();
+            BasicConfigurator.Configure(LogManager.GetRepository(Assembly.GetEntryAssembly()), logFile);
+
             if (e.Args.Length >= 2)
             {
                 Utils.SetUrlJoinConfServerAddress(e.Args[0]);
