@@ -1,8 +1,14 @@
 // Stand-in for CefSharp.WinForms.ChromiumWebBrowser, the CefSharp browser control for Windows
 // Forms. It is a plain control that draws nothing: Load remembers the address, registered objects
-// are kept by name, and scripts and reloads are only logged.
+// are kept by name, and scripts and reloads are only logged. Once a page is loaded, a person plays
+// the whiteboard page's calls through the far end's file of the engine stand-in (README).
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using log4net;
 
@@ -14,6 +20,7 @@ namespace CefSharp.WinForms
 
         private readonly Dictionary<string, object> _jsObjects = new Dictionary<string, object>();
         private readonly Browser _browser;
+        private Thread _page;
 
         public ChromiumWebBrowser(string address)
         {
@@ -27,6 +34,63 @@ namespace CefSharp.WinForms
         {
             Address = url;
             log.InfoFormat("load {0}", url);
+            if (_page == null)
+            {
+                _page = new Thread(PlayPage) { IsBackground = true, Name = "whiteboard page" };
+                _page.Start();
+            }
+        }
+
+        /// <summary>
+        /// The page's part of the far end: each "board show" or "board hide" line appended to the
+        /// file the engine stand-in reads (in the folder the app hands the engine) calls showBoard
+        /// or hideBoard on the bound objects, one call at a time on this thread, as CefSharp calls
+        /// bound objects off the UI thread. Other lines are the engine's.
+        /// </summary>
+        private void PlayPage()
+        {
+            string path = Path.Combine(EasyVideoWin.Helpers.Utils.getAppDataPath(), "EasyVideoWinSdk_far_end.txt");
+            long offset = File.Exists(path) ? new FileInfo(path).Length : 0;
+            for (;;)
+            {
+                Thread.Sleep(250);
+                if (!File.Exists(path))
+                {
+                    continue;
+                }
+                string text;
+                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                {
+                    offset = stream.Length < offset ? 0 : offset;
+                    stream.Position = offset;
+                    text = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
+                }
+                int whole = text.LastIndexOf('\n') + 1;
+                offset += Encoding.UTF8.GetByteCount(text.Substring(0, whole));
+                foreach (string line in text.Substring(0, whole).Split('\n'))
+                {
+                    string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                    if (words.Length == 2 && words[0] == "board" && (words[1] == "show" || words[1] == "hide"))
+                    {
+                        CallBound(words[1] + "Board");
+                    }
+                }
+            }
+        }
+
+        private void CallBound(string method)
+        {
+            foreach (object bound in _jsObjects.Values.ToArray())
+            {
+                try
+                {
+                    bound.GetType().GetMethod(method)?.Invoke(bound, null);
+                }
+                catch (TargetInvocationException e)
+                {
+                    log.ErrorFormat("{0} failed: {1}", method, e.InnerException);
+                }
+            }
         }
 
         public void RegisterAsyncJsObject(string name, object objectToBind)

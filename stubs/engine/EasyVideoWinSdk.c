@@ -1,8 +1,10 @@
 /* Stand-in for the native calling engine EasyVideoWinSdk.dll that src/SdkWrapper/SdkWrapper.cs
- * calls. It places no real calls: every outgoing call is answered by the stand-in itself. It keeps
- * the engine's state (registration, the current call, call history, devices, flags, bandwidth,
- * statistics, its log) and reports events to the callbacks it is given, in order, from its own
- * event thread. Build: stubs/engine/build.sh <output folder>. */
+ * calls. It places no real calls: a person plays the far end by appending lines to
+ * <config path>/EasyVideoWinSdk_far_end.txt (see far_end below and the README); until told
+ * otherwise, the far end answers every outgoing call. It keeps the engine's state (registration,
+ * the current call, call history, devices, flags, bandwidth, statistics, its log) and reports
+ * events to the callbacks it is given, in order, from its own event thread. Build:
+ * stubs/engine/build.sh <output folder>. */
 #include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -52,8 +54,10 @@ static DWORD WINAPI run_thread(PVOID f) { return ((int (*)(void *))f)(NULL); }
 /* Numbers of the enums in CustomControls/VelbeTec.cs. */
 enum { GLOBAL_STARTUP = 1, GLOBAL_ON = 2 };
 enum { REG_NONE, REG_PROGRESS, REG_OK, REG_CLEARED, REG_FAILED };
-enum { CALL_OUTGOING_INIT = 2, CALL_RINGING = 4, CALL_CONNECTED = 6, CALL_STREAMS_RUNNING = 7, CALL_END = 13 };
-enum { STATUS_SUCCESS, STATUS_ABORTED };
+enum { CALL_INCOMING = 1, CALL_OUTGOING_INIT, CALL_RINGING = 4, CALL_CONNECTED = 6, CALL_STREAMS_RUNNING, CALL_ERROR = 12, CALL_END };
+enum { REASON_NO_RESPONSE = 1, REASON_TEMPORARILY_UNAVAILABLE = 15 };
+enum { STATUS_SUCCESS, STATUS_ABORTED, STATUS_MISSED };
+enum { ANSWER_ON, ANSWER_OFF, ANSWER_UNAVAILABLE }; /* how the far end treats outgoing calls */
 enum { STREAM_AUDIO, STREAM_VIDEO, STREAM_CONTENT = 3 };
 enum { DEV_CAM, DEV_SPEAKER, DEV_MIC };
 
@@ -87,6 +91,8 @@ typedef void (CB *void_cb)(void);
 #define RING_MS 100
 #define ANSWER_MS 300
 #define REGISTER_MS 100
+#define NO_ANSWER_MS 32000 /* an unanswered outgoing call then fails, as a SIP transaction times out */
+#define FAR_END_POLL_MS 250
 #define AUDIO_KBPS 64
 #define PACKET_BYTES 1200
 
@@ -110,7 +116,7 @@ static Callbacks cbs;
 static char config_path[1024], cert_path[1024], user_agent[256], user_images[2][1024];
 static struct { int has, registered, gen; char domain[256], display[256], user[256], passwd[256], protocol[16]; } reg;
 static struct {
-    int active, gen, state, incoming, video, content_sending, encrypted;
+    int active, gen, state, incoming, video, content_sending, content_receiving, big_conf, remote_muted, encrypted;
     char remote[256];
     uint64_t started; /* file time: 100 ns units since 1601-01-01 UTC */
     long long connected_at, streams_at;
@@ -127,6 +133,8 @@ static int current_device[3], mic_muted, video_muted, cam_open = 1, mic_meter, h
 static float people_fps = 30;
 static intptr_t video_window, preview_window, content_window, send_content_window;
 static int send_content_mode;
+static int answer_mode;
+static long far_end_offset = -1; /* how much of the far end's file has been applied */
 
 static long long now_ms(void) /* since 1970-01-01 UTC */
 {
@@ -218,21 +226,26 @@ static void fill_call(CallParams *p, int state, const char *message) /* mx held 
     copy(p->message, sizeof p->message, message);
     p->cstate = state;
     p->audioOnly = !call.video;
-    p->isContentActive = p->isContentSending = call.content_sending;
+    p->isContentActive = call.content_sending || call.content_receiving;
+    p->isContentSending = call.content_sending;
+    p->isBigConfMode = call.big_conf;
+    p->isRemoteMuted = call.remote_muted;
 }
 
 static const char *state_message(int state)
 {
     switch (state) {
+    case CALL_INCOMING: return "Incoming call";
     case CALL_OUTGOING_INIT: return "Starting outgoing call";
     case CALL_RINGING: return "Remote ringing";
     case CALL_CONNECTED: return "Connected";
     case CALL_STREAMS_RUNNING: return "Streams running";
+    case CALL_ERROR: return "Call failed";
     default: return "Call terminated";
     }
 }
 
-static void enqueue(int kind, int state, int gen, const char *text, int delay_ms) /* mx held */
+static Event *enqueue(int kind, int state, int gen, const char *text, int delay_ms) /* mx held */
 {
     Event *e = calloc(1, sizeof *e), **at = &queue;
     e->kind = kind;
@@ -245,6 +258,7 @@ static void enqueue(int kind, int state, int gen, const char *text, int delay_ms
     e->next = *at;
     *at = e;
     cnd_signal(&cv);
+    return e;
 }
 
 static int resolvable(const char *domain)
@@ -282,21 +296,32 @@ static void finish_register(int gen) /* mx held */
     enqueue(EV_REG, state, 0, why, 0);
 }
 
+static void end_call(int state, int reason);
+static void poll_far_end(void);
+
 static int run_events(void *arg)
 {
+    long long next_poll = 0;
     (void)arg;
     mtx_lock(&mx);
     for (;;) {
         Event *e = queue;
-        if (!e) { cnd_wait(&cv, &mx); continue; }
-        if (e->due > now_ms()) {
-            struct timespec ts = { (time_t)(e->due / 1000), (long)(e->due % 1000) * 1000000 };
+        long long now = now_ms(), wake = e && e->due < next_poll ? e->due : next_poll;
+        if (now >= next_poll) {
+            poll_far_end();
+            next_poll = now + FAR_END_POLL_MS;
+            continue;
+        }
+        if (wake > now) {
+            struct timespec ts = { (time_t)(wake / 1000), (long)(wake % 1000) * 1000000 };
             cnd_timedwait(&cv, &mx, &ts);
             continue;
         }
         queue = e->next;
         if (e->kind == EV_REGISTER) {
             if (e->gen == reg.gen) finish_register(e->gen);
+        } else if (e->kind == EV_STEP && e->state == CALL_ERROR) {
+            if (call.active && e->gen == call.gen && !call.connected_at) end_call(CALL_ERROR, e->call.reason);
         } else if (e->kind == EV_STEP) {
             if (call.active && e->gen == call.gen) {
                 call.state = e->state;
@@ -521,12 +546,98 @@ static void new_call(const char *address, int video, int incoming)
     call.gen++;
     call.incoming = incoming;
     call.video = video != 0;
-    call.content_sending = 0;
+    call.content_sending = call.content_receiving = call.big_conf = call.remote_muted = 0;
     call.connected_at = call.streams_at = 0;
+    cam_open = 1; /* a call opens the camera, whatever a closed preview left */
     call.started = (uint64_t)(now_ms() + 11644473600000LL) * 10000;
     copy(call.remote, sizeof call.remote, address);
     call.encrypted = contains_nocase(address, "transport=tls") || (reg.registered && contains_nocase(reg.protocol, "tls"));
-    log_line("%s call %s video=%d", incoming ? "accept" : "dial", address, call.video);
+    log_line("%s call %s video=%d", incoming ? "incoming" : "dial", address, call.video);
+}
+
+/* mx held: the current call goes into the history; an incoming call never answered is missed */
+static void end_call(int state, int reason)
+{
+    CallLogItem h = { 0 };
+    const char *number = call.remote;
+    /* the far end's number[@host], without the scheme and parameters of a dialled URI */
+    if (strncmp(number, "sip:", 4) == 0) number += 4;
+    snprintf(h.farEndCallNumber, sizeof h.farEndCallNumber, "%.*s", (int)strcspn(number, ";"), number);
+    h.startTime = call.started;
+    h.directory = call.incoming;
+    h.duration = call.connected_at ? (uint64_t)(now_ms() - call.connected_at) / 1000 : 0;
+    h.status = call.connected_at ? STATUS_SUCCESS : call.incoming ? STATUS_MISSED : STATUS_ABORTED;
+    h.isVideoCall = call.video;
+    add_history(&h);
+    save_history();
+    call.active = call.content_sending = call.content_receiving = 0;
+    log_line("call %s ended (state %d, reason %d) after %llu s", call.remote, state, reason, (unsigned long long)h.duration);
+    enqueue(EV_CALL, state, 0, "", 0)->call.reason = reason;
+}
+
+/* ---- the far end, played by a person: each line appended to <config path>/EasyVideoWinSdk_far_end.txt
+ * is applied once, in order (README):
+ *   call ADDRESS [audio]          ADDRESS calls this client (accept_call answers, terminate_call declines)
+ *   answer on|off|unavailable     this client's later outgoing calls are answered, left ringing
+ *                                 unanswered, or fail at once
+ *   content on|off                the far end starts or stops presenting content in the current call
+ *   mute on|off                   a large conference mutes this side or lets it speak again
+ *   hangup                        the far end ends the current call
+ * "board ..." lines are the whiteboard page's (stubs/CefSharp). ---- */
+
+static void far_end(char *line) /* mx held */
+{
+    char word[16] = "", arg[256] = "", extra[16] = "";
+    int on;
+    line[strcspn(line, "\r\n")] = 0;
+    if (sscanf(line, "%15s %255s %15s", word, arg, extra) < 1 || strcmp(word, "board") == 0) return;
+    log_line("far end: %s", line);
+    on = strcmp(arg, "on") == 0;
+    if (strcmp(word, "call") == 0 && arg[0]) {
+        if (call.active) { log_line("far end: busy, the call is not offered"); return; }
+        new_call(arg, strcmp(extra, "audio") != 0, 1);
+        call.state = CALL_INCOMING;
+        enqueue(EV_CALL, CALL_INCOMING, 0, "", 0);
+    } else if (strcmp(word, "answer") == 0 && (on || strcmp(arg, "off") == 0 || strcmp(arg, "unavailable") == 0)) {
+        answer_mode = on ? ANSWER_ON : strcmp(arg, "off") == 0 ? ANSWER_OFF : ANSWER_UNAVAILABLE;
+    } else if (strcmp(word, "hangup") == 0) {
+        if (call.active) end_call(CALL_END, 0);
+    } else if (!streaming()) {
+        log_line("far end: no call is streaming");
+    } else if (strcmp(word, "content") == 0) {
+        call.content_receiving = on;
+        if (on) call.content_sending = 0; /* one side presents at a time */
+        enqueue(EV_CALL, CALL_STREAMS_RUNNING, 0, "", 0);
+    } else if (strcmp(word, "mute") == 0) {
+        call.big_conf = 1;
+        call.remote_muted = on;
+        enqueue(EV_CALL, CALL_STREAMS_RUNNING, 0, "", 0);
+    } else {
+        log_line("far end: not understood");
+    }
+}
+
+static void poll_far_end(void) /* mx held; lines already in the file when the engine starts are not applied */
+{
+    char path[1100], line[300];
+    long size;
+    FILE *f;
+    if (!config_path[0]) return;
+    snprintf(path, sizeof path, "%s/EasyVideoWinSdk_far_end.txt", config_path);
+    if (!(f = fopen(path, "r"))) {
+        if (far_end_offset < 0) far_end_offset = 0;
+        return;
+    }
+    fseek(f, 0, SEEK_END);
+    size = ftell(f);
+    if (far_end_offset < 0) far_end_offset = size;
+    if (size < far_end_offset) far_end_offset = 0; /* the file was emptied */
+    fseek(f, far_end_offset, SEEK_SET);
+    while (fgets(line, sizeof line, f) && strchr(line, '\n')) { /* whole lines only */
+        far_end_offset = ftell(f);
+        far_end(line);
+    }
+    fclose(f);
 }
 
 API int EASY_VIDEO_SDK_API_dial_out(const char *address, int video, int retry)
@@ -537,17 +648,25 @@ API int EASY_VIDEO_SDK_API_dial_out(const char *address, int video, int retry)
     if (retry) log_line("redial");
     call.state = CALL_OUTGOING_INIT;
     enqueue(EV_CALL, CALL_OUTGOING_INIT, 0, "", 0);
-    enqueue(EV_STEP, CALL_RINGING, call.gen, "", RING_MS);
-    enqueue(EV_STEP, CALL_CONNECTED, call.gen, "", ANSWER_MS);
-    enqueue(EV_STEP, CALL_STREAMS_RUNNING, call.gen, "", ANSWER_MS);
+    if (answer_mode == ANSWER_UNAVAILABLE) {
+        enqueue(EV_STEP, CALL_ERROR, call.gen, "", RING_MS)->call.reason = REASON_TEMPORARILY_UNAVAILABLE;
+    } else if (answer_mode == ANSWER_OFF) {
+        enqueue(EV_STEP, CALL_ERROR, call.gen, "", NO_ANSWER_MS)->call.reason = REASON_NO_RESPONSE;
+    } else {
+        enqueue(EV_STEP, CALL_RINGING, call.gen, "", RING_MS);
+        enqueue(EV_STEP, CALL_CONNECTED, call.gen, "", ANSWER_MS);
+        enqueue(EV_STEP, CALL_STREAMS_RUNNING, call.gen, "", ANSWER_MS);
+    }
     UNLOCKED(0);
 }
 
+/* Answers the far end's pending call; audio only when asked so or when the far end called so. */
 API int EASY_VIDEO_SDK_API_accept_call(const char *address, int video)
 {
     lock();
-    if (call.active) UNLOCKED(-1);
-    new_call(address, video, 1);
+    if (!call.active || call.state != CALL_INCOMING) UNLOCKED(-1);
+    call.video = call.video && video;
+    log_line("accept call %s (asked for %s) video=%d", call.remote, address ? address : "", call.video);
     call.state = CALL_STREAMS_RUNNING;
     call.connected_at = call.streams_at = now_ms();
     enqueue(EV_CALL, CALL_CONNECTED, 0, "", 0);
@@ -555,26 +674,13 @@ API int EASY_VIDEO_SDK_API_accept_call(const char *address, int video)
     UNLOCKED(0);
 }
 
+/* Ends the current call; a pending incoming call is declined. */
 API int EASY_VIDEO_SDK_API_terminate_call(const char *address)
 {
-    CallLogItem h = { 0 };
-    const char *number = call.remote;
     lock();
     if (!call.active) UNLOCKED(-1);
-    /* the far end's number[@host], without the scheme and parameters of a dialled URI */
-    if (strncmp(number, "sip:", 4) == 0) number += 4;
-    snprintf(h.farEndCallNumber, sizeof h.farEndCallNumber, "%.*s", (int)strcspn(number, ";"), number);
-    h.startTime = call.started;
-    h.directory = call.incoming;
-    h.duration = call.connected_at ? (uint64_t)(now_ms() - call.connected_at) / 1000 : 0;
-    h.status = call.connected_at ? STATUS_SUCCESS : STATUS_ABORTED;
-    h.isVideoCall = call.video;
-    add_history(&h);
-    save_history();
-    call.active = call.content_sending = 0;
-    log_line("terminate call %s (asked for %s) after %llu s", call.remote, address ? address : "",
-             (unsigned long long)h.duration);
-    enqueue(EV_CALL, CALL_END, 0, "", 0);
+    log_line("terminate call (asked for %s)", address ? address : "");
+    end_call(CALL_END, 0);
     UNLOCKED(0);
 }
 
@@ -591,6 +697,7 @@ static int send_content(int on)
     lock();
     if (!streaming() || call.content_sending == on) UNLOCKED(-1);
     call.content_sending = on;
+    if (on) call.content_receiving = 0; /* one side presents at a time */
     log_line("content sending %d", on);
     enqueue(EV_CALL, CALL_STREAMS_RUNNING, 0, "", 0);
     UNLOCKED(0);
@@ -664,7 +771,7 @@ API int EASY_VIDEO_SDK_API_get_stream_stats(int type, StreamStats *s)
     double seconds, per_second;
     lock();
     if (!streaming() || (type != STREAM_AUDIO && type != STREAM_VIDEO && type != STREAM_CONTENT)
-        || (type == STREAM_VIDEO && !call.video) || (type == STREAM_CONTENT && !call.content_sending))
+        || (type == STREAM_VIDEO && !call.video) || (type == STREAM_CONTENT && !call.content_sending && !call.content_receiving))
         UNLOCKED(-1);
     memset(s, 0, sizeof *s);
     rate = video ? bandwidth : AUDIO_KBPS;
@@ -686,9 +793,12 @@ API int EASY_VIDEO_SDK_API_get_stream_stats(int type, StreamStats *s)
         put16(s->recvVideoSize, 32, size);
         s->send_frame_rate = cam_open && !video_muted ? (int32_t)people_fps : 0;
         s->receive_frame_rate = (int32_t)people_fps;
-    } else if (type == STREAM_CONTENT) {
+    } else if (type == STREAM_CONTENT && call.content_sending) {
         put16(s->sendVideoSize, 32, "1920x1080");
         s->send_frame_rate = 5;
+    } else if (type == STREAM_CONTENT) {
+        put16(s->recvVideoSize, 32, "1920x1080");
+        s->receive_frame_rate = 5;
     }
     UNLOCKED(0);
 }

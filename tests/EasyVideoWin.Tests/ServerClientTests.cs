@@ -163,7 +163,7 @@ namespace EasyVideoWin.Tests
         {
             SignIn("alice", "alice123");
 
-            var participants = _api.GetSimpleParticipants(8001);
+            var participants = _api.GetSimpleParticipants(80001);
             Assert.Equal(new[] { "Alice Chen", "Bob Li", "Guest phone" }, participants.Select(p => p.Name));
             Assert.Equal(new[] { true, false, false }, participants.Select(p => p.VideoMode));
             Assert.Equal(0, participants[2].UserId);
@@ -179,7 +179,7 @@ namespace EasyVideoWin.Tests
             Assert.Equal(1, (int)_server.Pushes.Single()["senderUserId"]);
             Assert.Null(_api.PushService(new PushRest { receiverUserId = 99 }, r => errors++));
 
-            AcsRest acs = _api.GetAcsInfoByCallNumber("8001", r => errors++);
+            AcsRest acs = _api.GetAcsInfoByCallNumber("80001", r => errors++);
             Assert.Equal("127.0.0.1", acs.externalEdgeIp);
             Assert.Equal(3, acs.acsJsonWebToken.Split('.').Length);
             Assert.Null(_api.GetAcsInfoByCallNumber("5555", r => errors++));
@@ -194,7 +194,7 @@ namespace EasyVideoWin.Tests
             Assert.Equal("ok", _api.Logout().result);
 
             ErrorMessageRest error = null;
-            Assert.Null(_api.GetAcsInfoByCallNumber("8001", r => error = JsonConvert.DeserializeObject<ErrorMessageRest>(r.Content)));
+            Assert.Null(_api.GetAcsInfoByCallNumber("80001", r => error = JsonConvert.DeserializeObject<ErrorMessageRest>(r.Content)));
             Assert.Equal(ErrorMessageRest.UCM_ERR_INVALID_TOKEN, error.errorCode);
         }
     }
