@@ -54,16 +54,19 @@ namespace CefSharp.WinForms
             for (;;)
             {
                 Thread.Sleep(250);
-                if (!File.Exists(path))
-                {
-                    continue;
-                }
                 string text;
-                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                try
                 {
-                    offset = stream.Length < offset ? 0 : offset;
-                    stream.Position = offset;
-                    text = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
+                    using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                    {
+                        offset = stream.Length < offset ? 0 : offset;
+                        stream.Position = offset;
+                        text = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
+                    }
+                }
+                catch (IOException)
+                {
+                    continue; // no file yet, or it was just removed
                 }
                 int whole = text.LastIndexOf('\n') + 1;
                 offset += Encoding.UTF8.GetByteCount(text.Substring(0, whole));
