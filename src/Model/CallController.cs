@@ -672,7 +672,7 @@ namespace EasyVideoWin.Model
             Helpers.SipSetting sipSetting = EasyVideoWin.Helpers.Utils.GetSipSetting();
             string transport = sipSetting.TransportProtocol;
             string port = "";
-            if (transport.Equals("TLS"))
+            if ("TLS".Equals(transport))
             {
                 port = ":5061";
             }
@@ -765,7 +765,7 @@ namespace EasyVideoWin.Model
                     {
                         log.ErrorFormat("failed to GetUserDataByCallNumber {0}, exception: {1}", DialingAddr, e.Error);
                     }
-                    if (e.Result != null)
+                    else if (e.Result != null)
                     {
                         WebCastUserData user = e.Result as WebCastUserData;
 

@@ -209,8 +209,7 @@ namespace EasyVideoWin.Model
                 {
                     log.ErrorFormat("failed to fetch dictCallHistory, exception: {0}", e.Error);
                 }
-
-                if (e.Result != null)
+                else if (e.Result != null)
                 {
                     // The whole dictionary is swapped in one assignment, so bindings see one
                     // change rather than per-item updates.

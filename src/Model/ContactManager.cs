@@ -181,13 +181,16 @@ namespace EasyVideoWin.Model
             if (_fetchContactsWorker != null && _fetchContactsWorker.WorkerSupportsCancellation)
             {
                 _fetchContactsWorker.CancelAsync();
+                // The cancelled fetch is no longer the current one, so its completion is dropped.
+                _fetchContactsWorker = null;
             }
         }
 
         /// <summary>
         /// Reacts only to CurrentLoginStatus. Logging out tells listeners to clear. Logging in
         /// starts a new fetch after cancelling the old one. FetchContacts never checks the cancel
-        /// flag, so a superseded fetch still runs to the end.
+        /// flag, so a superseded fetch still runs to the end, but its completion neither stores
+        /// the list nor announces a refresh.
         /// </summary>
         private void onLoginMgrPropertyChanged(object sender, PropertyChangedEventArgs arg)
         {
@@ -214,7 +217,7 @@ namespace EasyVideoWin.Model
                 };
                 _fetchContactsWorker.RunWorkerCompleted += (workerSender, e) =>
                 {
-                    if (e.Cancelled)
+                    if (e.Cancelled || workerSender != _fetchContactsWorker)
                     {
                         return;
                     }
@@ -224,8 +227,9 @@ namespace EasyVideoWin.Model
                     }
                     // A null Result means not logged in or no server reply, and no refresh is
                     // announced.
-                    if(e.Result != null)
+                    else if(e.Result != null)
                     {
+                        _contactList = (ObservableCollection<WebCastContactData>)e.Result;
                         ContactListChanged?.Invoke(this, new PropertyChangedEventArgs("RefreshList"));
                     }
                 };
@@ -289,7 +293,7 @@ namespace EasyVideoWin.Model
             {
                 Application.Current.Dispatcher.Invoke(new Action(()=>
                 {
-                    _contactList.Add(convertToWebCastContactData(result));
+                    _contactList?.Add(convertToWebCastContactData(result));
                 }));
                 
                 ContactListChanged(this, new PropertyChangedEventArgs("AddContact"));
@@ -435,9 +439,9 @@ namespace EasyVideoWin.Model
         }
 
         /// <summary>
-        /// Called on the worker thread. Returns null and keeps the old list when not logged in or
-        /// when the server gives nothing. Holders of an earlier GetContacts result keep the old
-        /// collection.
+        /// Called on the worker thread. Returns null when not logged in or when the server gives
+        /// nothing; the fetch's completion stores a new list in place of the old one. Holders of an
+        /// earlier GetContacts result keep the old collection.
         /// </summary>
         public ObservableCollection<WebCastContactData> FetchContacts()
         {
@@ -460,7 +464,6 @@ namespace EasyVideoWin.Model
 
                 retList.Add(contactData);
             }
-            _contactList = retList;
             return retList;
         }
 

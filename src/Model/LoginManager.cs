@@ -543,7 +543,9 @@ namespace EasyVideoWin.Model
                         return;
                     }
 
-                    if (e.Result != null)
+                    // A failed sign-in request (e.g. an answer that is no sign-in result) fails the
+                    // sign-in.
+                    if (e.Error == null && e.Result != null)
                     {
                         LoginResultRest result = (LoginResultRest)e.Result;
 

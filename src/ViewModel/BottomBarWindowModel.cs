@@ -530,8 +530,13 @@ namespace EasyVideoWin.ViewModel
                     // Blocks the calling thread until OnCallStatusChanged pulses whiteBoardLock on
                     // Streaming or Ended, so this must not run on the thread that raises call
                     // status changes. Pulse wakes one waiter only, and a pulse sent before this
-                    // Wait begins is not kept.
-                    System.Threading.Monitor.Wait(whiteBoardLock);
+                    // Wait begins is not kept, so the status is read again under the lock and a
+                    // call that has already reached Streaming or Ended is not waited for.
+                    _callStatus = CallController.Instance.CurrentCallStatus;
+                    if (_callStatus != CallStatus.Streaming && _callStatus != CallStatus.Ended)
+                    {
+                        System.Threading.Monitor.Wait(whiteBoardLock);
+                    }
                 }
 
                 // OnCallStatusChanged sets _callStatus before it pulses, so after waking this
@@ -1150,8 +1155,8 @@ namespace EasyVideoWin.ViewModel
                     log.ErrorFormat("failed to GetUserDataByCallNumber, exception: {0}", e.Error);
                 }
 
-                // When no contact matches, Result stays null and the group icon is used.
-                if (e.Result != null)
+                // When the lookup fails or no contact matches, the group icon is used.
+                if (e.Error == null && e.Result != null)
                 {
                     WebCastUserData userData = (WebCastUserData)e.Result;
                     PeopleIconURL = userData.imageURL;

@@ -44,6 +44,12 @@ namespace EasyVideoWin.ViewModel
         {
             get
             {
+                // Another contact shows its own picture from the server; only the signed-in user's
+                // own row shows the picture saved at sign-in.
+                if (ShowOperationButton)
+                {
+                    return string.IsNullOrEmpty(_contact.imageURL) ? "pack://application:,,,/Resources/Icons/delete_info_hover.png" : _contact.imageURL;
+                }
                 var showHeaderPath = Utils.getCurSavedUserHeaderImgPath();
                 // Falls back to a packaged icon when no path is returned or the file is not on
                 // disk.

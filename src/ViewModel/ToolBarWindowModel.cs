@@ -243,7 +243,7 @@ namespace EasyVideoWin.ViewModel
 							{
 								log.ErrorFormat("failed to GetUserDataByCallNumber {0}, exception: {1}", callAddress, e.Error);
 							}
-							if (e.Result != null)
+							else if (e.Result != null)
 							{
 								var userData = e.Result as WebCastUserData;
 								DialingAddr = userData.displayName;

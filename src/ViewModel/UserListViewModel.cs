@@ -79,7 +79,7 @@ namespace EasyVideoWin.ViewModel
 				{
 					log.ErrorFormat("failed to getAllUsers, exception: {0}", e.Error);
 				}
-				if (e.Result != null)
+				else if (e.Result != null)
 				{
 					UserList = e.Result as ObservableCollection<WebCastUserData>;
 				}
@@ -114,7 +114,7 @@ namespace EasyVideoWin.ViewModel
 				{
 					log.ErrorFormat("failed to Add a contact whose userId is {0}", parameter);
 				}
-				if (e.Result != null)
+				else if (e.Result != null)
 				{
 					ContactRest contact = e.Result as ContactRest;
 					//update person data

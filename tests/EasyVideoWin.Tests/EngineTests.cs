@@ -1,11 +1,14 @@
 using EasyVideoWin.Helpers;
 using EasyVideoWin.Model;
+using EasyVideoWin.Model.RcmModel;
+using EasyVideoWin.Model.RcmModel.RcmRest;
 using EasyVideoWin.SdkWrapper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -99,6 +102,33 @@ namespace EasyVideoWin.Tests
             Assert.Single(groups["1001"].CallInfoList);
             Assert.Single(groups["1001@ucm.example"].CallInfoList);
             Assert.Equal("1001@127.0.0.1", groups["1001@127.0.0.1"].DisplayName);
+        }
+
+        [Fact]
+        public void RefreshCallHistoryList_KeepsTheListWhenTheContactLookupFails()
+        {
+            Dictionary<string, CallInfoHistoryItemByNumber> shown = CallHistoryManager.Instance.DictCallHistory;
+            // Signed in, as the sign-in leaves it, to a server address that answers with a web page.
+            FieldInfo status = typeof(LoginManager).GetField("_loginStatus", BindingFlags.NonPublic | BindingFlags.Instance);
+            object savedStatus = status.GetValue(LoginManager.Instance);
+            using PageServer page = new PageServer();
+            Utils.SaveSetting("ServerScheme", "http");
+            Utils.SaveSetting("ServerPort", page.Port.ToString());
+            RcmApiManager.Instance.UcmIp = "127.0.0.1";
+            LoginManager.Instance.LoginResult = new LoginResultRest { terminalProfile = new TerminalProfileRest() };
+            status.SetValue(LoginManager.Instance, LoginStatus.LoggedIn);
+            ContactManager.Instance.ClearWebCastUserList();
+            try
+            {
+                using PostQueue posts = new PostQueue();
+                CallHistoryManager.Instance.RefreshCallHistoryListAsync();
+                posts.RunNext();
+            }
+            finally
+            {
+                status.SetValue(LoginManager.Instance, savedStatus);
+            }
+            Assert.Same(shown, CallHistoryManager.Instance.DictCallHistory);
         }
 
         [Fact]

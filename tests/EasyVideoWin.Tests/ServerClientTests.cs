@@ -3,9 +3,11 @@ using EasyVideoWin.Helpers;
 using EasyVideoWin.Model;
 using EasyVideoWin.Model.RcmModel;
 using EasyVideoWin.Model.RcmModel.RcmRest;
+using EasyVideoWin.ViewModel;
 using Newtonsoft.Json;
 using RestSharp;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -46,11 +48,22 @@ namespace EasyVideoWin.Tests
                 e => throw e, r => throw new Exception(r.Content));
         }
 
-        /// <summary>What LoginManager does with a sign-in result that ContactManager relies on.</summary>
-        private void SignInToLoginManager()
+        /// <summary>
+        /// What LoginManager does with a sign-in result that ContactManager relies on. The contacts
+        /// fetch that this starts ends with a post to the test's PostQueue.
+        /// </summary>
+        private void SignInToLoginManager(string account = "alice", string password = "alice123")
         {
-            LoginManager.Instance.Id = SignIn("alice", "alice123").profile.id;
+            LoginManager.Instance.Id = SignIn(account, password).profile.id;
+            LoginManager.Instance.CurrentLoginStatus = LoginStatus.LoggingIn;
             LoginManager.Instance.CurrentLoginStatus = LoginStatus.LoggedIn;
+        }
+
+        private static List<string> ContactListChanges()
+        {
+            List<string> changes = new List<string>();
+            ContactManager.Instance.ContactListChanged += (s, e) => changes.Add(e.PropertyName);
+            return changes;
         }
 
         [Fact]
@@ -76,12 +89,15 @@ namespace EasyVideoWin.Tests
         }
 
         [Fact]
-        public void FetchContacts_MarksTheOwnRow_AndIsAContactFollowsTheList()
+        public void SigningIn_FetchesTheContacts_MarksTheOwnRow_AndIsAContactFollowsTheList()
         {
+            using PostQueue posts = new PostQueue();
+            List<string> changes = ContactListChanges();
             SignInToLoginManager();
+            posts.RunNext();
 
-            var contacts = ContactManager.Instance.FetchContacts();
-
+            Assert.Equal(new[] { "RefreshList" }, changes);
+            var contacts = ContactManager.Instance.GetContacts();
             Assert.Equal(new[] { 1, 2 }, contacts.Select(c => c.userId).OrderBy(i => i));
             Assert.Equal("Alice Chen (" + LanguageUtil.Instance.GetValueByKey("ME") + ")", contacts.Single(c => c.userId == 1).name);
             Assert.Equal("Bob Li", contacts.Single(c => c.userId == 2).name);
@@ -90,10 +106,48 @@ namespace EasyVideoWin.Tests
         }
 
         [Fact]
+        public void AFailedFetch_OrOneASignInAgainOutdates_ChangesNothing()
+        {
+            using PostQueue posts = new PostQueue();
+            List<string> changes = ContactListChanges();
+
+            // A server address that answers with a web page: the fetch fails and is only logged.
+            string serverPort = Utils.GetSetting("ServerPort");
+            using (PageServer page = new PageServer())
+            {
+                LoginManager.Instance.Id = SignIn("alice", "alice123").profile.id;
+                Utils.SaveSetting("ServerPort", page.Port.ToString());
+                LoginManager.Instance.CurrentLoginStatus = LoginStatus.LoggedIn;
+                posts.RunNext();
+                Assert.Empty(changes);
+            }
+
+            // Signed in again as bob before alice's fetch has ended: only bob's list is taken.
+            Utils.SaveSetting("ServerPort", serverPort);
+            SignInToLoginManager("alice", "alice123");
+            Action aliceFetched = posts.Take();
+            SignInToLoginManager("bob", "bob123");
+            posts.RunNext();
+            aliceFetched();
+
+            Assert.Equal(new[] { "RefreshList" }, changes);
+            Assert.Equal(new[] { 1 }, ContactManager.Instance.GetContacts().Select(c => c.userId));
+        }
+
+        [Fact]
+        public void ContactDetail_ShowsTheContactsOwnPicture()
+        {
+            LoginManager.Instance.Id = "1";
+            WebCastContactData bob = new WebCastContactData { userId = 2, imageURL = Utils.GetEntireImageUrl("/userFiles/avatar/2.jpg") };
+            Assert.Equal(bob.imageURL, new ContactDetailViewModel(bob).HeaderUrl);
+        }
+
+        [Fact]
         public void UserSearch_ByNamePartAndByCallNumber()
         {
+            using PostQueue posts = new PostQueue();
             SignInToLoginManager();
-            ContactManager.Instance.FetchContacts();
+            posts.RunNext();
             ContactManager.Instance.ClearWebCastUserList();
 
             var users = ContactManager.Instance.getAllUsers("O");
