@@ -76,9 +76,10 @@ namespace EasyVideoWin.Model
         }
 
         private void StopRetryTimer() {
-            if (_retryTimer != null) {
-                _retryTimer.Stop();
-                _retryTimer = null;
+            // Taken and cleared in one step: the retry tick and the UI thread may both stop it.
+            Timer retryTimer = Interlocked.Exchange(ref _retryTimer, null);
+            if (retryTimer != null) {
+                retryTimer.Stop();
             }
         }
 

@@ -263,16 +263,17 @@ namespace EasyVideoWin.SdkWrapper
             result = EASY_VIDEO_SDK_API_set_muteSpeakingDetected_callback(muteSpeakingDetected);
             result = EASY_VIDEO_SDK_API_initialize(configPath, certPath);
             NetworkChange.NetworkAvailabilityChanged += new NetworkAvailabilityChangedEventHandler(NetworkChangeCallback);
-            NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(NetworkAddressChangeCallback);
             isNetworkReachable = NetworkInterface.GetIsNetworkAvailable();
             // The dictionary is seeded with the current interfaces, so only later status changes
             // count as changes. Call this method once: a second call would subscribe the handlers
-            // again, and Add would throw for names already present.
+            // again, and Add would throw for names already present. The address handler is
+            // subscribed after the seeding, so the two never change the dictionary at once.
             NetworkInterface[] fNetworkInterface = NetworkInterface.GetAllNetworkInterfaces();
             foreach (var item in fNetworkInterface)
             {
                 netStatusDict.Add(item.Name, item.OperationalStatus);
             }
+            NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(NetworkAddressChangeCallback);
         }
 
         public int sipRegister(string domain, string displayname, string username, string passwd, string protocol)
@@ -682,8 +683,8 @@ namespace EasyVideoWin.SdkWrapper
             lock (obj)
             {
                 List<CallLogItem> logList = new List<CallLogItem>();
-                // max history = 204 + 1 items.
-                IntPtr histroyListPtr = Marshal.AllocCoTaskMem(205 * Marshal.SizeOf(typeof(CallLogItem)));
+                // The engine hands back a list it allocated, which is freed here once it is read.
+                IntPtr histroyListPtr = IntPtr.Zero;
                 try
                 {
                     int size = EASY_VIDEO_SDK_API_get_call_history(out histroyListPtr);

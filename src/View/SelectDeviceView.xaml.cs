@@ -148,6 +148,8 @@ namespace EasyVideoWin.View
             String strFilePath = AppDomain.CurrentDomain.BaseDirectory + @"Resources\sounds\speaker.wav";
             WaveFileReader reader = new WaveFileReader(strFilePath);
             _waveOut.Init(reader);
+            // The player does not close its source: the file is closed once playback stops.
+            _waveOut.PlaybackStopped += (s, args) => reader.Dispose();
             _waveOut.Play();
             
         }

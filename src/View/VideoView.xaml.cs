@@ -262,10 +262,10 @@ namespace EasyVideoWin.View
         /// repaint can draw over it.
         /// </summary>
         private void ClearVideoContent() {
-            System.Drawing.Graphics g = this.contentVideoWnd.CreateGraphics();
-            System.Drawing.SolidBrush b = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
+            using System.Drawing.Graphics g = this.contentVideoWnd.CreateGraphics();
+            using System.Drawing.SolidBrush b = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
             System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, this.contentVideoWnd.Width, this.contentVideoWnd.Height);
-            System.Drawing.Region region = new System.Drawing.Region(rect);
+            using System.Drawing.Region region = new System.Drawing.Region(rect);
             g.FillRegion(b, region);
         }
         private void ClearVideoContentWindow() {

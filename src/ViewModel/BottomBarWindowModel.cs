@@ -974,6 +974,8 @@ namespace EasyVideoWin.ViewModel
             _loadWhiteBoradWindowWorker.DoWork += delegate (object sender, DoWorkEventArgs e)
             {
                 CallController.Instance.GetAcsInfo();
+                // A call that ended meanwhile cancelled this load: its board is not loaded.
+                e.Cancel = ((BackgroundWorker)sender).CancellationPending;
             };
 
             _loadWhiteBoradWindowWorker.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)

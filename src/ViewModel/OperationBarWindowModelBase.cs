@@ -207,10 +207,11 @@ namespace EasyVideoWin.ViewModel
             int meetingId = 0;
             try
             {
-                // A non-numeric address logs, shows a count of 0 and skips the REST query.
+                // A non-numeric or out-of-range address logs, shows a count of 0 and skips the REST
+                // query.
                 meetingId = int.Parse(pureDialingAddr);
             }
-            catch (System.FormatException exception)
+            catch (System.Exception exception) when (exception is System.FormatException || exception is System.OverflowException)
             {
                 log.ErrorFormat("failed to parse int, source: {0}, exception: {1}", pureDialingAddr, exception);
                 this.ParticipantCount = 0;

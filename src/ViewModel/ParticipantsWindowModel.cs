@@ -186,12 +186,12 @@ namespace EasyVideoWin.ViewModel
             }
             try
             {
-                // A non-numeric id makes int.Parse throw FormatException. It is logged, and the
+                // A failure (a non-numeric or out-of-range id, a failed request) is logged, and the
                 // groups keep their previous contents until the next tick.
                 var participants = RcmApiManager.Instance.GetSimpleParticipants(int.Parse(remoteId));
                 CategoryParticipants(participants);
             }
-            catch (FormatException ex) {
+            catch (Exception ex) {
                 log.Error(ex);
             }
         }

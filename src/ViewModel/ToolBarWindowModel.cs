@@ -234,6 +234,8 @@ namespace EasyVideoWin.ViewModel
 						{
 							e.Result = userData;
 						}
+						// A newer address cancelled this lookup: its name does not replace that address.
+						e.Cancel = ((BackgroundWorker)workerSender).CancellationPending;
 					};
 					_setDialingAddrWorker.RunWorkerCompleted += (workerSender, e) =>
 					{
