@@ -106,7 +106,7 @@ namespace EasyVideoWin.Tests
         }
 
         [Fact]
-        public void AFailedFetch_OrOneASignInAgainOutdates_ChangesNothing()
+        public void AFailedOrOutdatedContactsFetch_ChangesNothing()
         {
             using PostQueue posts = new PostQueue();
             List<string> changes = ContactListChanges();
@@ -117,12 +117,13 @@ namespace EasyVideoWin.Tests
             {
                 LoginManager.Instance.Id = SignIn("alice", "alice123").profile.id;
                 Utils.SaveSetting("ServerPort", page.Port.ToString());
+                LoginManager.Instance.CurrentLoginStatus = LoginStatus.LoggingIn;
                 LoginManager.Instance.CurrentLoginStatus = LoginStatus.LoggedIn;
                 posts.RunNext();
                 Assert.Empty(changes);
             }
 
-            // Signed in again as bob before alice's fetch has ended: only bob's list is taken.
+            // Signed in again as bob before alice's fetch has come back: only bob's list is taken.
             Utils.SaveSetting("ServerPort", serverPort);
             SignInToLoginManager("alice", "alice123");
             Action aliceFetched = posts.Take();
