@@ -154,7 +154,7 @@ namespace EasyVideoWin.Model
 
 
     /// <summary>
-    /// Singleton. _contactList stays null until the first successful FetchContacts, and each later
+    /// Singleton. _contactList stays null until the first contacts fetch completes, and each later
     /// fetch replaces it with a new collection.
     /// </summary>
     class ContactManager : INotifyPropertyChanged
