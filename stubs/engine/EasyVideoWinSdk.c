@@ -51,7 +51,7 @@ static DWORD WINAPI run_thread(PVOID f) { return ((int (*)(void *))f)(NULL); }
 #define mem_free free
 #endif
 
-/* Numbers of the enums in CustomControls/VelbeTec.cs. */
+/* Numbers of the enums in src/SharedTypes.cs. */
 enum { GLOBAL_STARTUP = 1, GLOBAL_ON = 2 };
 enum { REG_NONE, REG_PROGRESS, REG_OK, REG_CLEARED, REG_FAILED };
 enum { CALL_INCOMING = 1, CALL_OUTGOING_INIT, CALL_RINGING = 4, CALL_CONNECTED = 6, CALL_STREAMS_RUNNING, CALL_ERROR = 12, CALL_END };
