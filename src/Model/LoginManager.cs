@@ -483,10 +483,10 @@ namespace EasyVideoWin.Model
                 }
                 catch(Exception)
                 {
-                    MessageBoxTip stopping = new MessageBoxTip((IMessageBoxOwner)this.LoginWindow);
-                    stopping.Owner = this.LoginWindow;
-                    stopping.SetTitleAndMsg(LanguageUtil.Instance.GetValueByKey("PROMPT"), LanguageUtil.Instance.GetValueByKey("SERVER_IPADDRESS_ERROR"), LanguageUtil.Instance.GetValueByKey("CONFIRM"));
-                    stopping.ShowDialog();
+                    MessageBoxTip msgBox = new MessageBoxTip((IMessageBoxOwner)this.LoginWindow);
+                    msgBox.Owner = this.LoginWindow;
+                    msgBox.SetTitleAndMsg(LanguageUtil.Instance.GetValueByKey("PROMPT"), LanguageUtil.Instance.GetValueByKey("SERVER_IPADDRESS_ERROR"), LanguageUtil.Instance.GetValueByKey("CONFIRM"));
+                    msgBox.ShowDialog();
                     return;
                 }
             }
@@ -523,10 +523,10 @@ namespace EasyVideoWin.Model
                             {
                                 LoginWindow.Dispatcher.Invoke(() =>
                                     {
-                                        MessageBoxTip stopping = new MessageBoxTip((IMessageBoxOwner)this.LoginWindow);
-                                        stopping.Owner = this.LoginWindow;
-                                        stopping.SetTitleAndMsg(LanguageUtil.Instance.GetValueByKey("PROMPT"), LanguageUtil.Instance.GetValueByKey("CAN_NOT_CONNECT_TO_SERVER"), LanguageUtil.Instance.GetValueByKey("CONFIRM"));
-                                        stopping.ShowDialog();
+                                        MessageBoxTip msgBox = new MessageBoxTip((IMessageBoxOwner)this.LoginWindow);
+                                        msgBox.Owner = this.LoginWindow;
+                                        msgBox.SetTitleAndMsg(LanguageUtil.Instance.GetValueByKey("PROMPT"), LanguageUtil.Instance.GetValueByKey("CAN_NOT_CONNECT_TO_SERVER"), LanguageUtil.Instance.GetValueByKey("CONFIRM"));
+                                        msgBox.ShowDialog();
                                 });
                             }
                         }, null);
@@ -613,7 +613,7 @@ namespace EasyVideoWin.Model
                 deviceSN = info["deviceSN"],
                 deviceName = info["deviceName"],
                 ipAddress = RcmApiManager.Instance.UcmIp,
-                loginTime = Convert.ToInt64(Utils.DateTimeToStamp(DateTime.Now)),
+                loginTime = Utils.DateTimeToStamp(DateTime.Now),
                 language = language,
                 osVersion = info["osVersion"],
                 appVersion = System.Windows.Forms.Application.ProductVersion,
@@ -622,7 +622,7 @@ namespace EasyVideoWin.Model
             BackgroundWorker bk = new BackgroundWorker();
             bk.DoWork += (sender, e) =>
                 {
-                    var result = RcmApiManager.Instance.AddTerminal(tr);
+                    RcmApiManager.Instance.AddTerminal(tr);
                 };
             bk.RunWorkerAsync();
         }
@@ -688,7 +688,7 @@ namespace EasyVideoWin.Model
                                 /*
                                 * get error response from server
                                 */
-                            }); ;
+                            });
                         if (resultRest != null)
                         {
                             log.Debug("previouse ucm token before refresh");

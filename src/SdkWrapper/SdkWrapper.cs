@@ -225,7 +225,7 @@ namespace EasyVideoWin.SdkWrapper
         /// <summary>
         /// This lock guards call-history reads only.
         /// </summary>
-        private object obj = new object();
+        private object callHistoryLock = new object();
         /// <summary>
         /// This is the only instance, created when the class is first used. The private constructor
         /// keeps callers on Instance.
@@ -255,13 +255,13 @@ namespace EasyVideoWin.SdkWrapper
             muteSpeakingDetected = myMute_speaking_detected;
             // The callbacks are registered before initialize, so anything the engine reports while
             // starting up already has a handler.
-            int result = EASY_VIDEO_SDK_API_set_globalStateChanged_callback(gscallback);
-            result = EASY_VIDEO_SDK_API_set_registrationStateChanged_callback(rscallback);
-            result = EASY_VIDEO_SDK_API_set_callStateChanged_callback(cscallback);
-            result = EASY_VIDEO_SDK_API_set_authInfoRequested_callback(authCallback);
-            result = EASY_VIDEO_SDK_API_set_networkReachable_callback(networkReachableCallback);
-            result = EASY_VIDEO_SDK_API_set_muteSpeakingDetected_callback(muteSpeakingDetected);
-            result = EASY_VIDEO_SDK_API_initialize(configPath, certPath);
+            EASY_VIDEO_SDK_API_set_globalStateChanged_callback(gscallback);
+            EASY_VIDEO_SDK_API_set_registrationStateChanged_callback(rscallback);
+            EASY_VIDEO_SDK_API_set_callStateChanged_callback(cscallback);
+            EASY_VIDEO_SDK_API_set_authInfoRequested_callback(authCallback);
+            EASY_VIDEO_SDK_API_set_networkReachable_callback(networkReachableCallback);
+            EASY_VIDEO_SDK_API_set_muteSpeakingDetected_callback(muteSpeakingDetected);
+            EASY_VIDEO_SDK_API_initialize(configPath, certPath);
             NetworkChange.NetworkAvailabilityChanged += new NetworkAvailabilityChangedEventHandler(NetworkChangeCallback);
             isNetworkReachable = NetworkInterface.GetIsNetworkAvailable();
             // The dictionary is seeded with the current interfaces, so only later status changes
@@ -280,8 +280,7 @@ namespace EasyVideoWin.SdkWrapper
         {
             // The password and display name are left out of this log line.
             log.Info("send SDK for sip register: domain: " + domain + ", displayname: , username: " + username +", protocol:" + protocol);
-            var re = EASY_VIDEO_SDK_API_sip_register(domain, displayname, username, passwd, protocol);
-            return re;
+            return EASY_VIDEO_SDK_API_sip_register(domain, displayname, username, passwd, protocol);
         }
 
         public int sipUnRegister()
@@ -328,17 +327,17 @@ namespace EasyVideoWin.SdkWrapper
 
         public void myRegistration_state_changed(LinphoneRegistrationState rstate, string message)
         {
-            // Despite its name, this flag is set whenever isSipRegistered flips in either
-            // direction. Listeners are told only on a transition, so repeated Ok or Failed events
-            // do not notify again. Progress leaves the flag as it is.
-            bool needNotifyLoginFail = false;
+            // This flag is set whenever isSipRegistered flips in either direction. Listeners are
+            // told only on a transition, so repeated Ok or Failed events do not notify again.
+            // Progress leaves the flag as it is.
+            bool registrationChanged = false;
             switch (rstate)
             {
                 case LinphoneRegistrationState.LinphoneRegistrationOk:
                     log.Info( "Register on sip sever OK.!");
                     if (!isSipRegistered)
                     {
-                        needNotifyLoginFail = true;
+                        registrationChanged = true;
                     }
                     isSipRegistered = true;
                     break;
@@ -351,14 +350,13 @@ namespace EasyVideoWin.SdkWrapper
                     log.Warn("sip Registration,"+ rstate + ","+ message);
                     if (isSipRegistered)
                     {
-                        needNotifyLoginFail = true;
+                        registrationChanged = true;
                     }
                     isSipRegistered = false;
                     break;
             }
-            if (needNotifyLoginFail)
+            if (registrationChanged)
             {
-                needNotifyLoginFail = false;
                 // Handlers run on the call-controller dispatcher, not inside the native callback.
                 // RegisterStatusChanged must have a handler attached before any transition,
                 // because Invoke is called without a null check.
@@ -427,44 +425,38 @@ namespace EasyVideoWin.SdkWrapper
         public int dialOutCall(string address, bool isVideoEnabled, bool isRetry)
         {
             log.Info("dial out call address:" + address + ", is video enable：" + isVideoEnabled.ToString() + ", is retry:" + isRetry.ToString());
-            var re = EASY_VIDEO_SDK_API_dial_out(address, isVideoEnabled, isRetry);
-            return re;
+            return EASY_VIDEO_SDK_API_dial_out(address, isVideoEnabled, isRetry);
         }
 
         public int acceptCall(string address, bool isVideoEnabled)
         {
             // A null address is sent as "unknown", because the engine receives a non-null string.
             if (address == null) address = "unknown";
-            var re = EASY_VIDEO_SDK_API_accept_call(address, isVideoEnabled);
-            return re;
+            return EASY_VIDEO_SDK_API_accept_call(address, isVideoEnabled);
         }
 
         public int terminateCall(string address)
         {
             log.Info("terminate call address:" + address);
-            int re = EASY_VIDEO_SDK_API_terminate_call(address);
-            return re;
+            return EASY_VIDEO_SDK_API_terminate_call(address);
         }
 
         public int setVideoWindowId(IntPtr ptr)
         {
             log.DebugFormat(" Set remote people video window handler: {0}", ptr);
-            int re = EASY_VIDEO_SDK_API_set_video_window_id(ptr);
-            return re;
+            return EASY_VIDEO_SDK_API_set_video_window_id(ptr);
         }
 
         public int setPreviewWindowId(IntPtr ptr)
         {
             log.DebugFormat(" Set locate video window handler: {0}", ptr);
-            int re = EASY_VIDEO_SDK_API_set_preview_window_id(ptr);
-            return re;
+            return EASY_VIDEO_SDK_API_set_preview_window_id(ptr);
         }
 
         public int setContentWindowId(IntPtr ptr)
         {
             log.DebugFormat(" Set receive content window handler: {0}", ptr);
-            int re = EASY_VIDEO_SDK_API_set_content_window_id(ptr);
-            return re;
+            return EASY_VIDEO_SDK_API_set_content_window_id(ptr);
         }
 
         public void muteMic(bool mute)
@@ -474,8 +466,7 @@ namespace EasyVideoWin.SdkWrapper
         public bool isMicMuted()
         {
             // Only a return of exactly 1 counts as muted; any other value reads as not muted.
-            bool mute = EASY_VIDEO_SDK_API_mic_is_muted() == 1;
-            return mute;
+            return EASY_VIDEO_SDK_API_mic_is_muted() == 1;
         }
 
         public void muteLocalVideo(bool mute)
@@ -485,8 +476,7 @@ namespace EasyVideoWin.SdkWrapper
 
         public bool isLocalVideoMuted()
         {
-            bool isLocalMuted = EASY_VIDEO_SDK_API_is_local_video_muted() == 1;
-            return isLocalMuted;
+            return EASY_VIDEO_SDK_API_is_local_video_muted() == 1;
         }
 
         
@@ -496,25 +486,25 @@ namespace EasyVideoWin.SdkWrapper
             // The buffer is sized to the managed StreamStats layout and freed below on every path
             // that returns. An exception while reading is caught and gives a default StreamStats
             // instead.
-            IntPtr statsSendVideoSizePtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(StreamStats)));
-            int re = EASY_VIDEO_SDK_API_get_stream_stats(stype, statsSendVideoSizePtr);
+            IntPtr statsPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(StreamStats)));
+            int re = EASY_VIDEO_SDK_API_get_stream_stats(stype, statsPtr);
             if (re == 0)
             {
                 try
                 {
-                    stats = (StreamStats)Marshal.PtrToStructure(statsSendVideoSizePtr, typeof(StreamStats));
-                    stats.sendVideoSize = Marshal.PtrToStringUni(statsSendVideoSizePtr);
+                    stats = (StreamStats)Marshal.PtrToStructure(statsPtr, typeof(StreamStats));
+                    stats.sendVideoSize = Marshal.PtrToStringUni(statsPtr);
                     // The strings are read as UTF-16 at fixed byte offsets into the same buffer:
                     // 0, 64, 128 and 160. Each of the first two fields spans 64 bytes, which is 32
                     // UTF-16 units including the terminator, and streamType spans 32 bytes. These
                     // offsets must match the native layout of StreamStats.
-                    stats.recvVideoSize = Marshal.PtrToStringUni(statsSendVideoSizePtr + 64);
-                    stats.streamType = Marshal.PtrToStringUni(statsSendVideoSizePtr + 128);
-                    stats.codec = Marshal.PtrToStringUni(statsSendVideoSizePtr + 160);
+                    stats.recvVideoSize = Marshal.PtrToStringUni(statsPtr + 64);
+                    stats.streamType = Marshal.PtrToStringUni(statsPtr + 128);
+                    stats.codec = Marshal.PtrToStringUni(statsPtr + 160);
                 }
                 catch (Exception ex)
                 {
-                    log.Info("getCallStats: we get exception here:" + ex.Message + ", stype = " + stype + " , statsPtr= " + statsSendVideoSizePtr);
+                    log.Info("getCallStats: we get exception here:" + ex.Message + ", stype = " + stype + " , statsPtr= " + statsPtr);
                     //prevend app crash here.
                     stats = new StreamStats();
                 }
@@ -524,20 +514,19 @@ namespace EasyVideoWin.SdkWrapper
                 stats = new StreamStats();
                 log.Info("getCallStats: stype " + stype + re + "\n");
             }
-            Marshal.FreeCoTaskMem(statsSendVideoSizePtr);
+            Marshal.FreeCoTaskMem(statsPtr);
             return stats;
         }
 
         public void updateUserImage(string background, string front)
         {
             log.Info("Set back ground picture path:" + background + ", front header path:" + front);
-            int re = EASY_VIDEO_SDK_API_update_user_image(background, front);
+            EASY_VIDEO_SDK_API_update_user_image(background, front);
         }
 
         public float getCallQuality()
         {
-            float re = EASY_VIDEO_SDK_API_get_call_quality();
-            return re;
+            return EASY_VIDEO_SDK_API_get_call_quality();
         }
 
         public string[] getDevices(DeviceType type)
@@ -584,8 +573,7 @@ namespace EasyVideoWin.SdkWrapper
 
         public Int32 getCurrentBandwidth()
         {
-            Int32 bandwidth = EASY_VIDEO_SDK_API_get_current_bandwidth();
-            return bandwidth;
+            return EASY_VIDEO_SDK_API_get_current_bandwidth();
         }
 
         public void setBandwidth(Int32 bw)
@@ -677,10 +665,10 @@ namespace EasyVideoWin.SdkWrapper
 
         public List<CallLogItem> getCallHistroy()
         {
-            // History reads are serialized on obj. If the engine reports no entries or an
-            // exception occurs, the list returned holds whatever valid entries were read so far,
+            // History reads are serialized on callHistoryLock. If the engine reports no entries or
+            // an exception occurs, the list returned holds whatever valid entries were read so far,
             // possibly none.
-            lock (obj)
+            lock (callHistoryLock)
             {
                 List<CallLogItem> logList = new List<CallLogItem>();
                 // The engine hands back a list it allocated, which is freed here once it is read.
@@ -693,8 +681,7 @@ namespace EasyVideoWin.SdkWrapper
                         IntPtr logListPtr = histroyListPtr;
                         for (int index = 0; index < size; index++)
                         {
-                            CallLogItem item = new CallLogItem();
-                            item = (CallLogItem)Marshal.PtrToStructure(logListPtr, typeof(CallLogItem));
+                            CallLogItem item = (CallLogItem)Marshal.PtrToStructure(logListPtr, typeof(CallLogItem));
                             // Entries are rejected when any of these holds: the number is empty,
                             // isVideoCall is outside -1..2, startTime is past DateTime.MaxValue as
                             // a file time, directory is above 2, or duration is over 604800
