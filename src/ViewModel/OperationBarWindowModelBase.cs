@@ -196,8 +196,7 @@ namespace EasyVideoWin.ViewModel
             // "123456".
             if (dialingStr.Contains('*'))
             {
-                string[] temp = dialingStr.Split('*');
-                pureDialingAddr = temp[0];
+                pureDialingAddr = dialingStr.Split('*')[0];
             }
             else
             {
@@ -245,8 +244,7 @@ namespace EasyVideoWin.ViewModel
 
                 if (dialingStr.Contains('*'))
                 {
-                    string[] temp = dialingStr.Split('*');
-                    pureDialingAddr = temp[0];
+                    pureDialingAddr = dialingStr.Split('*')[0];
                 }
                 else
                 {

@@ -63,7 +63,7 @@ namespace EasyVideoWin.ViewModel
             {
                 PeopleVideoWindow.Instance.Left = mainWindowSize.Left;
                 PeopleVideoWindow.Instance.Width = mainWindowSize.Width;
-                double designHMVAspect = 0;
+                double designAspectRatio = 0;
                 switch (mainWindow.WindowState)
                 {
                     case WindowState.Maximized:
@@ -94,8 +94,8 @@ namespace EasyVideoWin.ViewModel
                         PeopleVideoWindow.Instance.Top = mainWindowSize.Top + Utils.TITLE_BAR_DESIGN_HEIGHT * ratio;
                         // In the normal state, height follows the width through the design aspect
                         // ratio, not the main window's actual height.
-                        designHMVAspect = (double)Utils.MAIN_WINDOW_DESIGN_WIDTH / (Utils.MAIN_WINDOW_DESIGN_HEIGHT + Utils.TITLE_BAR_DESIGN_HEIGHT);
-                        PeopleVideoWindow.Instance.Height = mainWindowSize.Width / designHMVAspect - Utils.TITLE_BAR_DESIGN_HEIGHT * ratio;
+                        designAspectRatio = (double)Utils.MAIN_WINDOW_DESIGN_WIDTH / (Utils.MAIN_WINDOW_DESIGN_HEIGHT + Utils.TITLE_BAR_DESIGN_HEIGHT);
+                        PeopleVideoWindow.Instance.Height = mainWindowSize.Width / designAspectRatio - Utils.TITLE_BAR_DESIGN_HEIGHT * ratio;
                         break;
                     // A minimized main window leaves Top and Height unchanged.
                     default:

@@ -355,12 +355,12 @@ namespace EasyVideoWin.ViewModel
 
                     // No result from sipRegister is checked, so this prompt appears whenever the
                     // settings were saved.
-                    MessageBoxTip createFinishTip = new MessageBoxTip();
-                    createFinishTip.Owner = Application.Current.MainWindow;
-                    createFinishTip.SetTitleAndMsg(LanguageUtil.Instance.GetValueByKey("PROMPT"), 
+                    MessageBoxTip saveSuccessTip = new MessageBoxTip();
+                    saveSuccessTip.Owner = Application.Current.MainWindow;
+                    saveSuccessTip.SetTitleAndMsg(LanguageUtil.Instance.GetValueByKey("PROMPT"), 
                         LanguageUtil.Instance.GetValueByKey("SAVE_SUCCESSFULLY"), 
                         LanguageUtil.Instance.GetValueByKey("CONFIRM"));
-                    createFinishTip.ShowDialog();
+                    saveSuccessTip.ShowDialog();
                 }
             }
         }

@@ -130,19 +130,19 @@ namespace EasyVideoWin.ViewModel
         {
             //first figure out if we need to change the status of the window in full screen or not, 
             //[Debug]  we do not want to change it AS SOON AS we find mainowindow is minimized
-            if ((Application.Current.MainWindow as MainWindow).WindowState == WindowState.Maximized
+            if (Application.Current.MainWindow.WindowState == WindowState.Maximized
                 && !(Application.Current.MainWindow as MainWindow).FullScreenStatus)
             {
                 // A maximized main window sets the bar's full-screen flag to match its own. A
                 // minimized main window leaves the flag unchanged.
                 TitleBarWindow.Instance.FullScreenStatus = false;
             }
-            else if((Application.Current.MainWindow as MainWindow).WindowState == WindowState.Maximized
+            else if(Application.Current.MainWindow.WindowState == WindowState.Maximized
                 && (Application.Current.MainWindow as MainWindow).FullScreenStatus)
             {
                 TitleBarWindow.Instance.FullScreenStatus = true;
             }
-            else if ((Application.Current.MainWindow as MainWindow).WindowState == WindowState.Normal)
+            else if (Application.Current.MainWindow.WindowState == WindowState.Normal)
             {
                 TitleBarWindow.Instance.FullScreenStatus = false;
             }
@@ -168,7 +168,7 @@ namespace EasyVideoWin.ViewModel
             TitleBarWindow.Instance.Width = mainWindowRect.Width;
             // Height scales from 40 at the design width. A main window twice the design width
             // gives a height of 80.
-            TitleBarWindow.Instance.Height = 40 * mainWinRatio;
+            TitleBarWindow.Instance.Height = Utils.TITLE_BAR_DESIGN_HEIGHT * mainWinRatio;
             TitleBarWindow.Instance.WindowState = WindowState.Normal;
             TitleBarWindow.Instance.Show();
             log.Debug("DoShowWindow finished");
@@ -187,7 +187,7 @@ namespace EasyVideoWin.ViewModel
                 // http://stackoverflow.com/questions/10569623/wpf-object-derived-from-dispatcherobject-must-be-accessed-on-dispatchers-thread
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    TitleBarWindow.Instance.Owner = Application.Current.MainWindow as MainWindow;
+                    TitleBarWindow.Instance.Owner = Application.Current.MainWindow;
                 });
             }
         }

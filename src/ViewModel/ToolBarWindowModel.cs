@@ -341,7 +341,7 @@ namespace EasyVideoWin.ViewModel
 			{
 				// 10 s × 1000 = 10000 ms. Created once and reused; AutoReset is false, so each
 				// Start yields a single hide.
-				_hideToolWindowsTimer = new System.Timers.Timer((double)SHOW_TOOL_WINDOWS_MAX_TIME_IN_SECONDS * 1000);
+				_hideToolWindowsTimer = new System.Timers.Timer(SHOW_TOOL_WINDOWS_MAX_TIME_IN_SECONDS * 1000);
 				_hideToolWindowsTimer.Elapsed += OnTimerHideToolWindows;
 			}
 			_hideToolWindowsTimer.AutoReset = false;
@@ -354,7 +354,7 @@ namespace EasyVideoWin.ViewModel
 			{
 				// Setting Interval on a running System.Timers.Timer restarts its countdown,
 				// postponing the hide by a full 10 s; before SetupTimer has run this does nothing.
-				_hideToolWindowsTimer.Interval = (double)SHOW_TOOL_WINDOWS_MAX_TIME_IN_SECONDS * 1000;
+				_hideToolWindowsTimer.Interval = SHOW_TOOL_WINDOWS_MAX_TIME_IN_SECONDS * 1000;
 			}
 		}
 

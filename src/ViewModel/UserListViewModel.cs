@@ -104,8 +104,7 @@ namespace EasyVideoWin.ViewModel
 				// The command parameter must be a boxed int; anything else fails here and reaches
 				// completion as e.Error.
 				int userId = (int)e.Argument;
-				ContactRest contact = ContactManager.Instance.AddContact(userId);
-				e.Result = contact;
+				e.Result = ContactManager.Instance.AddContact(userId);
 			};
 
 			worker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
