@@ -21,7 +21,7 @@ namespace EasyVideoWin.View
             if (view.HasItems)
             {
                 // SelectedIndex is -1 when the selection is cleared.
-                _viewModel.SelectItem((sender as ListBox).SelectedIndex);
+                _viewModel.SelectItem(view.SelectedIndex);
             }
         }
     }

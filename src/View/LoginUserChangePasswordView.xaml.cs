@@ -24,9 +24,8 @@ namespace EasyVideoWin.View
         /// <param name="e"></param>
         private void SaveChangeBtn_Click(object sender, RoutedEventArgs e)
         {
-            // All four entries are trimmed, so the trimmed text is what gets validated, compared,
-            // sent and stored.
-            string account = this.accountTextBlock.Text.Trim();
+            // All three password entries are trimmed, so the trimmed text is what gets validated,
+            // compared, sent and stored.
             string oldPwd = this.oldPwdBox.Password.Trim();
             string newPwd1 = this.newPwd1Box.Password.Trim();
             string newPwd2 = this.newPwd2Box.Password.Trim();

@@ -38,7 +38,7 @@ namespace EasyVideoWin.View
         {
             showInfoGrid.Visibility = Visibility.Collapsed;
             showChangeHeaderGrid.Visibility = Visibility.Collapsed;
-            showChangePwdGrid.Visibility = Visibility.Visible;
+            showChangeNameGrid.Visibility = Visibility.Visible;
             // Seeds the current-name box from the name shown on the info page.
             string curName = nameTag.ContentText;
             curNameTextBlock.Text = curName;
@@ -47,10 +47,10 @@ namespace EasyVideoWin.View
         private void UploadHeaderChangeBtn_Click(object sender, RoutedEventArgs e)
         {
             string filePath = uploadTextBlock.Text;
-            string picUrl = RcmApiManager.Instance.HttpUploadFile(filePath);
+            string uploadResponse = RcmApiManager.Instance.HttpUploadFile(filePath);
             // Success is judged by the returned text containing "success"; null or any other text
             // shows the failure tip and stays on the upload page.
-            if (picUrl != null && picUrl.Contains("success"))
+            if (uploadResponse != null && uploadResponse.Contains("success"))
             {
                 var successTip = new MessageBoxTip
                 {
@@ -61,7 +61,7 @@ namespace EasyVideoWin.View
                     LanguageUtil.Instance.GetValueByKey("CONFIRM"));
                 successTip.ShowDialog();
                 showChangeHeaderGrid.Visibility = Visibility.Collapsed;
-                showChangePwdGrid.Visibility = Visibility.Collapsed;
+                showChangeNameGrid.Visibility = Visibility.Collapsed;
                 showInfoGrid.Visibility = Visibility.Visible;
                 _loginUserMyInfoViewModel.RefreshHeaderImage();
 
@@ -104,7 +104,7 @@ namespace EasyVideoWin.View
         private void ChangeHeader_Click(object sender, RoutedEventArgs e)
         {
             showInfoGrid.Visibility = Visibility.Collapsed;
-            showChangePwdGrid.Visibility = Visibility.Collapsed;
+            showChangeNameGrid.Visibility = Visibility.Collapsed;
             showChangeHeaderGrid.Visibility = Visibility.Visible;
         }
 
@@ -124,17 +124,17 @@ namespace EasyVideoWin.View
         {
             showInfoGrid.Visibility = Visibility.Visible;
             showChangeHeaderGrid.Visibility = Visibility.Collapsed;
-            showChangePwdGrid.Visibility = Visibility.Collapsed;
+            showChangeNameGrid.Visibility = Visibility.Collapsed;
         }
 
         private void ReturnChangeNameBtn_Click(object sender, RoutedEventArgs e)
         {
-            showChangePwdGrid.Visibility = Visibility.Collapsed;
+            showChangeNameGrid.Visibility = Visibility.Collapsed;
             showChangeHeaderGrid.Visibility = Visibility.Collapsed;
             showInfoGrid.Visibility = Visibility.Visible;
         }
 
-        private void Button_Click(object sender, MouseButtonEventArgs e)
+        private void Logout_Click(object sender, MouseButtonEventArgs e)
         {
             var messageBoxEx = new MessageBoxConfirm
             {
@@ -168,16 +168,16 @@ namespace EasyVideoWin.View
         /// </summary>
         private void ReturnChangeNameBtn_Click(object sender, MouseButtonEventArgs e)
         {
-            showChangePwdGrid.Visibility = Visibility.Collapsed;
+            showChangeNameGrid.Visibility = Visibility.Collapsed;
             showChangeHeaderGrid.Visibility = Visibility.Collapsed;
             showInfoGrid.Visibility = Visibility.Visible;
-            new1NameTextBlock.Text = "";
+            newNameTextBlock.Text = "";
         }
 
         private void SaveChangeNameBtn_Click(object sender, MouseButtonEventArgs e)
         {
             // Trimmed first, so a whitespace-only name counts as empty and shows the tip.
-            var newDisName = new1NameTextBlock.Text.Trim();
+            var newDisName = newNameTextBlock.Text.Trim();
             if (string.IsNullOrEmpty(newDisName))
             {
                 var tip = new MessageBoxTip
@@ -207,8 +207,8 @@ namespace EasyVideoWin.View
                     // On a null result the edit page stays open with the typed name kept.
                     if (workerE.Result != null)
                     {
-                        new1NameTextBlock.Text = "";
-                        showChangePwdGrid.Visibility = Visibility.Collapsed;
+                        newNameTextBlock.Text = "";
+                        showChangeNameGrid.Visibility = Visibility.Collapsed;
                         showChangeHeaderGrid.Visibility = Visibility.Collapsed;
                         showInfoGrid.Visibility = Visibility.Visible;
                         var result = workerE.Result as UserRest;

@@ -32,7 +32,7 @@ namespace EasyVideoWin.View
         {
             var folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
             folderBrowserDialog.Description = LanguageUtil.Instance.GetValueByKey("SELECT_SCREEN_PIC_PATH");
-            if (folderBrowserDialog.ShowDialog(this as System.Windows.Forms.IWin32Window) == System.Windows.Forms.DialogResult.OK)
+            if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 string selectedPath = folderBrowserDialog.SelectedPath;
                 // An empty selection is ignored, which leaves both the stored path and the text
@@ -52,7 +52,7 @@ namespace EasyVideoWin.View
         {
             var folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
             folderBrowserDialog.Description = LanguageUtil.Instance.GetValueByKey("SELECT_SCREEN_PIC_PATH");
-            if (folderBrowserDialog.ShowDialog(this as System.Windows.Forms.IWin32Window) == System.Windows.Forms.DialogResult.OK)
+            if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 string selectedPath = folderBrowserDialog.SelectedPath;
                 if (selectedPath != null && !selectedPath.Equals(""))

@@ -12,7 +12,7 @@ namespace EasyVideoWin.View
     /// </summary>
     public partial class LoginUserView : UserControl
     {
-        private LoginUserViewModel _loginPersonInfoViewModel;
+        private LoginUserViewModel _loginUserViewModel;
         public LoginUserView()
         {
             InitializeComponent();
@@ -25,7 +25,7 @@ namespace EasyVideoWin.View
             _navigationButtons.Add(InviteBuddyButton);
             _navigationButtons.Add(AboutButton);
             // Hard cast: a DataContext of another type throws here.
-            _loginPersonInfoViewModel = (LoginUserViewModel)this.DataContext;
+            _loginUserViewModel = (LoginUserViewModel)this.DataContext;
             // The profile page is the checked entry when the panel first appears.
             OnNavigationChanged(MyInfoButton);
         }
@@ -38,37 +38,37 @@ namespace EasyVideoWin.View
 
         private void ShowMyInfo_Click(object sender, RoutedEventArgs e)
         {
-            _loginPersonInfoViewModel.ShowMyInfoCommand.Execute(null);
+            _loginUserViewModel.ShowMyInfoCommand.Execute(null);
             OnNavigationChanged(MyInfoButton);
         }
 
         private void Setting_Click(object sender, RoutedEventArgs e)
         {
-            _loginPersonInfoViewModel.SetSettingCommand.Execute(null);
+            _loginUserViewModel.SetSettingCommand.Execute(null);
             OnNavigationChanged(SettingButton);
         }
         
         private void DeviceSelected_Click(object sender, RoutedEventArgs e)
         {
-            _loginPersonInfoViewModel.DeviceSelectedCommand.Execute(null);
+            _loginUserViewModel.DeviceSelectedCommand.Execute(null);
             OnNavigationChanged(DeviceSelectedButton);
         }
          
         private void ChangePassword_Click(object sender, RoutedEventArgs e)
         {
-            _loginPersonInfoViewModel.ChangePasswordCommand.Execute(null);
+            _loginUserViewModel.ChangePasswordCommand.Execute(null);
             OnNavigationChanged(ChangePasswordButton);
         }
 
         private void InviteBuddy_Click(object sender, RoutedEventArgs e)
         {
-            _loginPersonInfoViewModel.InviteBuddyCommand.Execute(null);
+            _loginUserViewModel.InviteBuddyCommand.Execute(null);
             OnNavigationChanged(InviteBuddyButton);
         }
 
         private void ShowAbout_Click(object sender, RoutedEventArgs e)
         {
-            _loginPersonInfoViewModel.ShowAboutCommand.Execute(null);
+            _loginUserViewModel.ShowAboutCommand.Execute(null);
             OnNavigationChanged(AboutButton);
         }
 

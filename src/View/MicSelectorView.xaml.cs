@@ -27,7 +27,7 @@ namespace EasyVideoWin.View
             // Selection changes are forwarded only while the list holds items.
             if (lsb.HasItems)
             {
-                _viewModel.SelectItem((sender as ListBox).SelectedIndex);
+                _viewModel.SelectItem(lsb.SelectedIndex);
             }
 
         }

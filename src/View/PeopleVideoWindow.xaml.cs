@@ -54,7 +54,7 @@ namespace EasyVideoWin.View
 
         private void Window_SourceInitialized(object sender, EventArgs e)
         {
-            ((MainWindow)Application.Current.MainWindow).DpiChanged += OnDpiChanged;
+            _mainwindow.DpiChanged += OnDpiChanged;
 
             _mainwindow.StateChanged += Window_StateChanged;
             _mainwindow.TitleBarWindowMove += OnTitleBarWindowMove;

@@ -122,8 +122,6 @@ namespace EasyVideoWin.View
             string speaker = ConfigManager.Instance.GetCurrentSpeaker();
             if (speaker != null && !speaker.Equals(""))
             {
-               
-                int deviceCount = WaveOut.DeviceCount;
                 for (int i = 0; i < WaveOut.DeviceCount; i++)
                 {
                     var deviceInfo = WaveOut.GetCapabilities(i);

@@ -200,11 +200,11 @@ namespace EasyVideoWin.View
                         // The window is already maximized above. Only a maximized main window in
                         // full screen turns it full screen, and any other main window state leaves
                         // it maximized.
-                        if (((MainWindow)System.Windows.Application.Current.MainWindow).WindowState == System.Windows.WindowState.Maximized &&
+                        if (System.Windows.Application.Current.MainWindow.WindowState == System.Windows.WindowState.Maximized &&
                             ((MainWindow)System.Windows.Application.Current.MainWindow).FullScreenStatus == false) {
                             VideoContentWindow.Instance.ChangeWindowStatusToMax();
                         }
-                        else if (((MainWindow)System.Windows.Application.Current.MainWindow).WindowState == System.Windows.WindowState.Maximized &&
+                        else if (System.Windows.Application.Current.MainWindow.WindowState == System.Windows.WindowState.Maximized &&
                                     ((MainWindow)System.Windows.Application.Current.MainWindow).FullScreenStatus == true) {
                             VideoContentWindow.Instance.ChangeWindowStatusToFull();
                         }
