@@ -342,8 +342,8 @@ namespace EasyVideoWin.Helpers
             {
                 address = address.Substring("sip:".Length);
             }
-            int parameters = address.IndexOf(';');
-            return parameters < 0 ? address : address.Substring(0, parameters);
+            int semicolon = address.IndexOf(';');
+            return semicolon < 0 ? address : address.Substring(0, semicolon);
         }
         #endregion
 

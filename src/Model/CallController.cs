@@ -445,8 +445,8 @@ namespace EasyVideoWin.Model
             string server = LoginManager.Instance.LoginResult.terminalProfile.externalSipServer;
             string displayname = LoginManager.Instance.DisplayName;
 
-            byte[] byte1 = System.Text.Encoding.Default.GetBytes(displayname);
-            string displayname2 = System.Text.Encoding.UTF8.GetString(byte1);
+            byte[] displayNameBytes = System.Text.Encoding.Default.GetBytes(displayname);
+            string utf8DisplayName = System.Text.Encoding.UTF8.GetString(displayNameBytes);
 
             string transport = LoginManager.Instance.LoginResult.terminalProfile.externalSipProtocol;
 
@@ -483,18 +483,18 @@ namespace EasyVideoWin.Model
             }
 
             Helpers.SipSetting sipSetting = Helpers.Utils.GetSipSetting();
-            string isse;
-            bool domainIsValid = Utils.isDomainAddressValid(sipSetting.ProxyServerAddress, out isse);
+            string proxyAddress;
+            bool domainIsValid = Utils.isDomainAddressValid(sipSetting.ProxyServerAddress, out proxyAddress);
             string displayname = sipSetting.ScreenName;
             // The configured proxy is used only when registration is enabled and the address
-            // validates. isse is the address as returned by the validator.
+            // validates. proxyAddress is the address as returned by the validator.
             if (sipSetting.EnableRegistration & domainIsValid)
             {
                 if (string.IsNullOrEmpty(displayname))
                 {
                     displayname = sipSetting.AuthenticationUserName;
                 }
-                SdkWrapper.SdkWrapper.Instance.sipRegister(isse, displayname, sipSetting.AuthenticationUserName, sipSetting.AuthenticationPassword, sipSetting.TransportProtocol);
+                SdkWrapper.SdkWrapper.Instance.sipRegister(proxyAddress, displayname, sipSetting.AuthenticationUserName, sipSetting.AuthenticationPassword, sipSetting.TransportProtocol);
             }
             else
             {
@@ -585,7 +585,6 @@ namespace EasyVideoWin.Model
                 case LinphoneCallState.LinphoneCallEnd:
                 case LinphoneCallState.LinphoneCallReleased:
                     _dialErrorMessage = args.Message;
-                    LinphoneReason sdkReason = args.reason;
                     TimeSpan ts = System.DateTime.Now - _callStartTime;
                     // A failure while still Dialing within 60 s of DialOut schedules a redial
                     // instead of ending the call. Redial does not reset _callStartTime, so the
@@ -663,9 +662,7 @@ namespace EasyVideoWin.Model
             }
             else {
                 int position = dialAddr.IndexOf("@");
-                dialAddr = dialAddr.Substring(0, position);
-                
-                return dialAddr;
+                return dialAddr.Substring(0, position);
             }
         }
 
@@ -682,8 +679,7 @@ namespace EasyVideoWin.Model
                 transport = "TCP";
             }
 
-            string dialingAddress = "sip:" + dailAddr + port + ";transport=" + transport.ToLower();
-            return dialingAddress;
+            return "sip:" + dailAddr + port + ";transport=" + transport.ToLower();
         }
 
         /// <summary>
@@ -891,25 +887,21 @@ namespace EasyVideoWin.Model
         /// </summary>
         public int GetMax_PacketLossRate()
         {
-            int audioLevel = 5;
             StreamStats audioStat = SdkWrapper.SdkWrapper.Instance.getCallStats(LinphoneStreamType.LinphoneStreamTypeAudio);
             var rate = (audioStat.recv_loss_reate >= audioStat.sender_loss_rate) ? audioStat.recv_loss_reate : audioStat.sender_loss_rate;
-            audioLevel = GetPacketLossRateLevel(rate);
+            int audioLevel = GetPacketLossRateLevel(rate);
 
-            int videoLevel = 5;
             StreamStats videoStat = SdkWrapper.SdkWrapper.Instance.getCallStats(LinphoneStreamType.LinphoneStreamTypeVideo);
             rate = (videoStat.recv_loss_reate >= videoStat.sender_loss_rate) ? videoStat.recv_loss_reate : videoStat.sender_loss_rate;
-            videoLevel = GetPacketLossRateLevel(rate);
+            int videoLevel = GetPacketLossRateLevel(rate);
 
 
-            int contentLevel = 5;
             StreamStats contentStat = SdkWrapper.SdkWrapper.Instance.getCallStats(LinphoneStreamType.LinphoneStreamTypeContent);
             rate = (contentStat.recv_loss_reate >= contentStat.sender_loss_rate) ? contentStat.recv_loss_reate : contentStat.sender_loss_rate;
-            contentLevel = GetPacketLossRateLevel(rate);
+            int contentLevel = GetPacketLossRateLevel(rate);
 
             var minValue = (audioLevel <= videoLevel) ? audioLevel : videoLevel;
-            var retLevel = (minValue <= contentLevel) ? ((audioLevel <= videoLevel) ? audioLevel : videoLevel) : contentLevel;
-            return retLevel;
+            return (minValue <= contentLevel) ? minValue : contentLevel;
         }
 
         /// <summary>
@@ -1023,14 +1015,14 @@ namespace EasyVideoWin.Model
         /// </summary>
         public void GetAcsInfo()
         {
-            string conferenceNumberMode = DialingAddr;
+            string conferenceNumber = DialingAddr;
             if (_isP2pCall && CallDirection == CallDirectionType.DialIn)
             {
-                conferenceNumberMode = LoginManager.Instance.LoginResult.terminalProfile.sipUserName;
+                conferenceNumber = LoginManager.Instance.LoginResult.terminalProfile.sipUserName;
             }
-            log.InfoFormat("ACS: Getting info for whiteboard on server: {0}, conference number: {1}", RcmApiManager.Instance.UcmIp , conferenceNumberMode);
+            log.InfoFormat("ACS: Getting info for whiteboard on server: {0}, conference number: {1}", RcmApiManager.Instance.UcmIp , conferenceNumber);
             log.InfoFormat("ACS: _isP2pCall = {0}, CallDirection = {1} ", _isP2pCall, CallDirection);
-            acsInfo = RcmApiManager.Instance.GetAcsInfoByCallNumber(conferenceNumberMode, this.handleAcsErrMsg);
+            acsInfo = RcmApiManager.Instance.GetAcsInfoByCallNumber(conferenceNumber, this.handleAcsErrMsg);
             int retryCount = 0;
             // Retries every 1.5 s only while the error handler has flagged a failure. The loop
             // stops after the 11th retry, which is about 16.5 s of sleeping.
@@ -1039,7 +1031,7 @@ namespace EasyVideoWin.Model
                 retryCount++;
                 log.InfoFormat("get acsInfo failed, retry count:{0}", retryCount);
                 Thread.Sleep(1500);
-                acsInfo = RcmApiManager.Instance.GetAcsInfoByCallNumber(conferenceNumberMode, this.handleAcsErrMsg);
+                acsInfo = RcmApiManager.Instance.GetAcsInfoByCallNumber(conferenceNumber, this.handleAcsErrMsg);
                 if (retryCount > 10) _retryToGetAcsInfo = false;
             }
             log.DebugFormat("Get acs info from UCM:{0}", acsInfo != null ? acsInfo.toString() : null);
@@ -1057,11 +1049,9 @@ namespace EasyVideoWin.Model
         /// </summary>
         public void handleAcsErrMsg(RestResponse response)
         {
-            string content = "";
             if (string.IsNullOrEmpty(response.Content))
             {
-                content = response.StatusCode.ToString();
-                log.ErrorFormat("Request to remote server error, status code:{0}", content);
+                log.ErrorFormat("Request to remote server error, status code:{0}", response.StatusCode);
             }
             else
             {

@@ -192,7 +192,7 @@ namespace EasyVideoWin.Model
                 // enumeration stays valid.
                 foreach (KeyValuePair<string, CallInfoHistoryItemByNumber> kvPair in tempDictionary)
                 {
-                    var newCallInfoList = kvPair.Value.CallInfoList.OrderByDescending(pair => pair.StartTime);
+                    var newCallInfoList = kvPair.Value.CallInfoList.OrderByDescending(call => call.StartTime);
                     kvPair.Value.CallInfoList = new List<SingleCallIInfo>(newCallInfoList);
                 }
 
