@@ -495,8 +495,8 @@ namespace EasyVideoWin.ViewModel
             // One-shot 5000 ms check. If the SDK has not reported SendingStarted by then,
             // whiteboard mode and Initiator are cleared. Elapsed runs on a thread-pool thread,
             // which is why the reset goes through the dispatcher.
-            System.Timers.Timer rsTimer = new System.Timers.Timer();
-            rsTimer.Elapsed += new System.Timers.ElapsedEventHandler((object source, ElapsedEventArgs e) =>
+            System.Timers.Timer sendingCheckTimer = new System.Timers.Timer();
+            sendingCheckTimer.Elapsed += new System.Timers.ElapsedEventHandler((object source, ElapsedEventArgs e) =>
             {
                 if (CallController.Instance.CurrentContentStreamStatus != ContentStreamStatus.SendingStarted)
                 {
@@ -507,9 +507,9 @@ namespace EasyVideoWin.ViewModel
                     });
                 }
             });
-            rsTimer.Interval = 5000;
-            rsTimer.Enabled = true;
-            rsTimer.AutoReset = false;
+            sendingCheckTimer.Interval = 5000;
+            sendingCheckTimer.Enabled = true;
+            sendingCheckTimer.AutoReset = false;
         }
 
         public void showBoard()
@@ -580,8 +580,8 @@ namespace EasyVideoWin.ViewModel
                     CallController.Instance._isStartWhiteBoardMode = true;
                     contentWhiteboard.ShowOrHideToolbar(true, whiteboardScreen);
 
-                    string isHighDpi = "window.isHighDpiDevice('" + contentWhiteboard.isHighDpiDevice + "')";
-                    ((ChromiumWebBrowser)contentWhiteboard.browser).GetBrowser().MainFrame.ExecuteJavaScriptAsync(isHighDpi, "about:blank", 1);
+                    string isHighDpiScript = "window.isHighDpiDevice('" + contentWhiteboard.isHighDpiDevice + "')";
+                    ((ChromiumWebBrowser)contentWhiteboard.browser).GetBrowser().MainFrame.ExecuteJavaScriptAsync(isHighDpiScript, "about:blank", 1);
 
                     if (((MainWindow)Application.Current.MainWindow).WindowState == WindowState.Maximized
                         && !((MainWindow)Application.Current.MainWindow).FullScreenStatus)
@@ -648,13 +648,13 @@ namespace EasyVideoWin.ViewModel
                 }
                 else
                 {
-                    bool ret = contentWhiteboard.IsWhiteBoardStarted();
-                    bool? b = CallController.Instance.IsContentReceiving;
+                    bool whiteBoardStarted = contentWhiteboard.IsWhiteBoardStarted();
+                    bool? isContentReceiving = CallController.Instance.IsContentReceiving;
                     // IsContentReceiving is nullable, and null counts as not receiving. If content
                     // is still arriving but the board never started, the status goes to Idle
                     // first, so ReceivingStarted is assigned from Idle, as at the start of any
                     // receive.
-                    if (b == true && !ret)
+                    if (isContentReceiving == true && !whiteBoardStarted)
                     {
                         CallController.Instance.CurrentContentStreamStatus = ContentStreamStatus.Idle;
                         CallController.Instance.CurrentContentStreamStatus = ContentStreamStatus.ReceivingStarted;
@@ -786,8 +786,8 @@ namespace EasyVideoWin.ViewModel
                             log.Info("Received white board SendingStarted and show white board");
                             ((ChromiumWebBrowser)contentWhiteboard.browser).GetBrowser().MainFrame.ExecuteJavaScriptAsync("window.startBoard()", "about:blank", 1);
 
-                            string isHighDpi = "window.isHighDpiDevice('" + contentWhiteboard.isHighDpiDevice + "')";
-                            ((ChromiumWebBrowser)contentWhiteboard.browser).GetBrowser().MainFrame.ExecuteJavaScriptAsync(isHighDpi, "about:blank", 1);
+                            string isHighDpiScript = "window.isHighDpiDevice('" + contentWhiteboard.isHighDpiDevice + "')";
+                            ((ChromiumWebBrowser)contentWhiteboard.browser).GetBrowser().MainFrame.ExecuteJavaScriptAsync(isHighDpiScript, "about:blank", 1);
                             
                             contentWhiteboard.Show();
                             contentWhiteboard.Activate();
@@ -863,10 +863,10 @@ namespace EasyVideoWin.ViewModel
                 ExpandPeopleVideoWindowSilently();
             }
 
-            Screen peoplevideoScreen = DpiUtil.GetScreenByHandle(new WindowInteropHelper(Application.Current.MainWindow).Handle);
+            Screen mainWindowScreen = DpiUtil.GetScreenByHandle(new WindowInteropHelper(Application.Current.MainWindow).Handle);
             // The main window is minimized when it is on the shared screen or its screen cannot be
             // found. Otherwise, after receiving, it is minimized and then restored.
-            if (peoplevideoScreen == null || peoplevideoScreen.Equals(_selectedScreen))
+            if (mainWindowScreen == null || mainWindowScreen.Equals(_selectedScreen))
             {
                 ((MainWindow)Application.Current.MainWindow).ChangeWindowState(WindowState.Minimized);
             }
@@ -1138,10 +1138,10 @@ namespace EasyVideoWin.ViewModel
             _getCalleeIconURLWorker = new BackgroundWorker();
             _getCalleeIconURLWorker.DoWork += delegate (object sender, DoWorkEventArgs e)
             {
-                WebCastUserData currentUserData;
-                if (ContactManager.Instance.GetUserDataByCallNumber(CallController.Instance.DialingAddr, out currentUserData))
+                WebCastUserData calleeUserData;
+                if (ContactManager.Instance.GetUserDataByCallNumber(CallController.Instance.DialingAddr, out calleeUserData))
                 {
-                    e.Result = currentUserData;
+                    e.Result = calleeUserData;
                 }
             };
 
@@ -1321,8 +1321,6 @@ namespace EasyVideoWin.ViewModel
         {
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                var mainWindowRect = Utils.getMainWindowRect();
-                double ratio = mainWindowRect.Width / Utils.MAIN_WINDOW_DESIGN_WIDTH;
                 if (ShowLocalPreviewIcon && ShowPeopleVideoIcon)
                 {
                     BottomBarWindow.Instance.localPreviewPanel.Margin = new Thickness(LOCAL_PREVIEW_PANEL_MARGIN_SMALL, 0, 0, 0);

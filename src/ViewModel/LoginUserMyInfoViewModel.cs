@@ -97,10 +97,8 @@ namespace EasyVideoWin.ViewModel
         {
             var changeWin = new PopUpHeaderSelectWindow();
             changeWin.Owner = Application.Current.MainWindow;
-            var ret = changeWin.ShowDialog();
-            var b = ret.Value;
             // Only a confirmed selection refreshes the image.
-            if (!b)
+            if (!changeWin.ShowDialog().Value)
             {
                 return;
             }
