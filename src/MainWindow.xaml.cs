@@ -116,7 +116,7 @@ namespace EasyVideoWin
         /// </summary>
         private void Maximize(bool fullScreen)
         {
-            System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(this).Handle);
+            System.Windows.Forms.Screen screen = DpiUtil.GetScreenByHandle(new WindowInteropHelper(this).Handle);
             System.Drawing.Rectangle area = fullScreen ? screen.Bounds : screen.WorkingArea;
             DpiScale dpi = VisualTreeHelper.GetDpi(this);
             this.MaxWidth = area.Width / dpi.DpiScaleX;

@@ -49,9 +49,14 @@ namespace EasyVideoWin.Model
         /// <summary>
         /// The names the engine lists, without its empty slots.
         /// </summary>
+        public IEnumerable<string> GetDevices(DeviceType type)
+        {
+            return SdkWrapper.SdkWrapper.Instance.getDevices(type).Where(name => !string.IsNullOrEmpty(name));
+        }
+
         public IEnumerable<string> GetCameras()
         {
-            return SdkWrapper.SdkWrapper.Instance.getDevices(DeviceType.cam).Where(name => !string.IsNullOrEmpty(name));
+            return GetDevices(DeviceType.cam);
         }
 
         public string GetCurrentCamera()

@@ -549,7 +549,7 @@ namespace EasyVideoWin.ViewModel
             }
 
             // The page calls off the UI thread, so the window is read on the UI thread.
-            if (Application.Current.Dispatcher.Invoke(() => contentWhiteboard.IsVisible) == false)
+            if (Application.Current.Dispatcher.Invoke(() => isWhiteBoardShowed()) == false)
             {
 
                 // Showing a received board drops any content this side was sending or receiving.

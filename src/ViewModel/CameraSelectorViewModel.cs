@@ -33,14 +33,6 @@ namespace EasyVideoWin.ViewModel
         protected abstract void SetDevice(string name);
 
         /// <summary>
-        /// The engine lists its devices in fixed slots, the unused ones empty.
-        /// </summary>
-        public static List<string> GetEngineDevices(DeviceType type)
-        {
-            return SdkWrapper.SdkWrapper.Instance.getDevices(type).Where(name => !string.IsNullOrEmpty(name)).ToList();
-        }
-
-        /// <summary>
         /// Reads the devices again and opens the page that holds the current one.
         /// </summary>
         protected void Refresh()

@@ -1,11 +1,12 @@
+using EasyVideoWin.Model;
 using EasyVideoWin.SdkWrapper;
 using System.Collections.Generic;
 
 namespace EasyVideoWin.ViewModel
 {
     /// <summary>
-    /// The engine's microphones, paged; ConfigManager keeps no microphone, so this goes to the
-    /// engine directly.
+    /// The engine's microphones, paged; ConfigManager keeps no current microphone, so that one
+    /// is read from the engine directly.
     /// </summary>
     class MicrophoneViewModel : DeviceSelectorViewModel
     {
@@ -16,7 +17,7 @@ namespace EasyVideoWin.ViewModel
 
         protected override IEnumerable<string> GetDevices()
         {
-            return GetEngineDevices(DeviceType.mic);
+            return ConfigManager.Instance.GetDevices(DeviceType.mic);
         }
 
         protected override string GetCurrentDevice()

@@ -81,8 +81,8 @@ namespace EasyVideoWin.ViewModel
         public void RefreshDeviceInfo()
         {
             Cameras = ConfigManager.Instance.GetCameras().ToList();
-            Microphones = DeviceSelectorViewModel.GetEngineDevices(DeviceType.mic);
-            Speakers = DeviceSelectorViewModel.GetEngineDevices(DeviceType.speaker);
+            Microphones = ConfigManager.Instance.GetDevices(DeviceType.mic).ToList();
+            Speakers = ConfigManager.Instance.GetDevices(DeviceType.speaker).ToList();
             _currentCamera = ConfigManager.Instance.GetCurrentCamera();
             _currentMicrophone = SdkWrapper.SdkWrapper.Instance.getCurrentDevice(DeviceType.mic);
             _currentSpeaker = ConfigManager.Instance.GetCurrentSpeaker();
