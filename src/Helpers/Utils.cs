@@ -333,7 +333,8 @@ namespace EasyVideoWin.Helpers
 
         /// <summary>
         /// The dialed address as the user typed it: CallController's address without the "sip:"
-        /// scheme and the ";transport=..." parameters it adds when not registered.
+        /// scheme, the ":5061" port and the ";transport=..." parameters it adds when not
+        /// registered.
         /// </summary>
         public static string FetchLoginSkippedDialingAddr()
         {
@@ -343,7 +344,9 @@ namespace EasyVideoWin.Helpers
                 address = address.Substring("sip:".Length);
             }
             int semicolon = address.IndexOf(';');
-            return semicolon < 0 ? address : address.Substring(0, semicolon);
+            string typed = semicolon < 0 ? address : address.Substring(0, semicolon);
+            return address.EndsWith(";transport=tls") && typed.EndsWith(":5061")
+                ? typed.Substring(0, typed.Length - ":5061".Length) : typed;
         }
         #endregion
 
